@@ -1,0 +1,160 @@
+using AltaBex.DeviceParams.Services;
+using CommonClasses;
+using CommonClasses.Devices.POSTerminal.Statuses;
+using CommonClasses.Drivers;
+using CommonClasses.IDevices.POSTerminal.ICOSPOS;
+using CommonClasses.Interfaces.Devices.POSTerminal;
+using CommonClasses.Routes;
+using CommonClasses.TerminalsData;
+using System;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace AltaBex.DeviceParams.Services
+{
+    internal class DeviceParamsDriverService
+    {
+        public async Task<bool> InstallDriverProtocolAsync(DeviceType deviceType, DeviceModel deviceModel, ProtocolType protocolType, Func<DeviceType, DeviceModel, Task<bool>> downloadAndInstall)
+        {
+            using (var drivers = new Drivers())
+            {
+                var driverName = drivers.GetDriverName(protocolType);
+                if (string.IsNullOrWhiteSpace(driverName))
+                {
+                    return true;
+                }
+
+                var driver = drivers.CreateDriver(driverName);
+                if (driver != null)
+                {
+                    return true;
+                }
+
+                if (!(await downloadAndInstall(deviceType, deviceModel)))
+                {
+                    return false;
+                }
+
+                driver = drivers.CreateDriver(driverName);
+
+                return driver != null;
+            }
+        }
+
+        public async Task<bool> DownloadAndInstallAsync(DeviceType deviceType, DeviceModel deviceModel)
+        {
+            string nameBank = string.Empty;
+            switch (deviceType)
+            {
+                case DeviceType.OschadBank:
+                    nameBank = "oschad_bank";
+                    break;
+                case DeviceType.PrivatBank:
+                    nameBank = "privat_bank";
+                    break;
+                case DeviceType.RBR:
+                case DeviceType.CardReader:
+                case DeviceType.RedrabbitMFD:
+                case DeviceType.OmegaTelecom:
+                case DeviceType.Undefined:
+                    nameBank = "oschad_bank";
+                    break;
+                case DeviceType.PayPass:
+                    break;
+                case DeviceType.Checkbox:
+                    break;
+                default:
+                    break;
+            }
+
+            string model = deviceModel == DeviceModel.rev2 ? DeviceModel.rev2_0.ToString().ToLower() : deviceModel.ToString().ToLower();
+
+            Routes route = new Routes
+            {
+                server = "api.vendor.example",
+                service = "update-service",
+            };
+            route.CreateClient();
+
+            var installPackage = RouteDrivers.GetInstallPackageOfProtocol(route, nameBank, model);
+            if (string.IsNullOrWhiteSpace(installPackage))
+            {
+                return false;
+            }
+
+            return await StartProcessAsync(installPackage, false) == 0;
+        }
+
+        public async Task<bool> DownloadAndInstallDeviceDriverAsync(string idVendor, string idProduct)
+        {
+            await Task.CompletedTask;
+            return false;
+        }
+
+        public async Task<bool> InstallDriverTerminalAsync(DeviceDataUSB device)
+        {
+            await Task.CompletedTask;
+            return false;
+        }
+
+        public async Task<int> StartProcessAsync(string fileName, bool asAdmin = false)
+        {
+            await Task.CompletedTask;
+            return -1;
+        }
+
+        public async Task<string> DownloadProtocolDriverPackageAsync(DeviceType deviceType, DeviceModel deviceModel)
+        {
+            string nameBank = string.Empty;
+            switch (deviceType)
+            {
+                case DeviceType.OschadBank:
+                    nameBank = "oschad_bank";
+                    break;
+                case DeviceType.PrivatBank:
+                    nameBank = "privat_bank";
+                    break;
+                case DeviceType.RBR:
+                case DeviceType.CardReader:
+                case DeviceType.RedrabbitMFD:
+                case DeviceType.OmegaTelecom:
+                case DeviceType.Undefined:
+                    nameBank = "oschad_bank";
+                    break;
+                case DeviceType.PayPass:
+                    break;
+                case DeviceType.Checkbox:
+                    break;
+                default:
+                    break;
+            }
+
+            string model = deviceModel == DeviceModel.rev2 ? DeviceModel.rev2_0.ToString().ToLower() : deviceModel.ToString().ToLower();
+
+            var route = new Routes
+            {
+                server = "api.vendor.example",
+                service = "update-service",
+            };
+
+            route.CreateClient();
+
+            var installPackage = RouteDrivers.GetInstallPackageOfProtocol(route, nameBank, model);
+            if (string.IsNullOrWhiteSpace(installPackage) || !File.Exists(installPackage))
+            {
+                return null;
+            }
+
+            string tempPath = Path.Combine(Path.GetTempPath(), Path.GetFileName(installPackage));
+
+            await Task.Run(() => File.Copy(installPackage, tempPath, true));
+
+            return tempPath;
+        }
+
+        public async Task<int> InstallProtocolDriverPackageAsync(string localFilePath, bool asAdmin = false)
+        {
+            return await AltaBex.DeviceParams.Helpers.InstallerHelper.InstallPackageAsync(localFilePath, asAdmin);
+        }
+    }
+}

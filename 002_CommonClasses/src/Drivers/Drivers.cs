@@ -1,0 +1,161 @@
+namespace CommonClasses.Drivers
+{
+    using CommonClasses.SystemOperations.OperationSystems;
+    using CommonClasses.SystemOperations.IO;
+    using CommonClasses.SystemOperations.OperationSystems.Linux;
+    using System;
+    using CommonClasses.SwaggerSchemas.Devices;
+    using CommonClasses.SystemOperations.Resource;
+
+
+    using CommonClasses.SwaggerSchemas.Drivers.Terminal;
+    using Serilog;
+    using CommonClasses.Routes;
+
+
+    public class Drivers : IDisposable
+    {
+        private DeviceModel deviceModel;
+        private int error;
+        private string errorMsg;
+        #region Дані про помилку
+        public int ErrorCode
+        {
+            get
+            {
+                return error;
+            }
+        }
+
+        public string ErrorMessage
+        {
+            get
+            {
+                return errorMsg;
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// Инициализация класса
+        /// </summary>
+        public Drivers()
+        {
+            ErrorDataSet(0, ""); // Сбрасываем все параметры об ошибках
+        }
+
+        /// <summary>
+        /// Уничтожения драйвара по завершению выполения работы
+        /// </summary>
+        public void Dispose()
+        {
+
+        }
+
+        private void ErrorDataSet(int _error, string _errorMsg)
+        {
+            error = _error;
+            errorMsg = _errorMsg;
+        }
+
+        private bool IsLinux()
+        {
+            int pid = ((int)Environment.OSVersion.Platform);
+            return (pid == 4) || (pid == 6) || (pid == 128);
+        }
+
+        public string GetDriverName(DeviceType deviceType, DeviceModel _deviceModel)
+        {
+
+            string pathDrivers = string.Empty;
+
+            if (_deviceModel == DeviceModel.Ingenico_All)
+            {
+                deviceModel = _deviceModel;
+
+                pathDrivers = @"ECRCommX.BPOS1Lib";
+            }
+
+            return pathDrivers;
+        }
+
+        public string GetDriverName(ProtocolType _protocolType)
+        {
+            string pathDrivers = string.Empty;
+
+            if (_protocolType == ProtocolType.IngenicoBPOS || _protocolType == ProtocolType.BPOS1_NO_CONFIRM)
+            {
+                pathDrivers = @"ECRCommX.BPOS1Lib";
+            }
+
+            return pathDrivers;
+        }
+
+        /// <summary>
+        /// Создает объект драйвера
+        /// </summary>
+        public Object CreateDriver(string ComObjectName)
+        {
+            Log.Information($"Creating driver object \"{ComObjectName}\"");
+
+            ErrorDataSet(0, ""); // Сбрасываем все параметры об ошибках
+
+            if (IsLinux())
+            {
+                return null;
+            }
+            else
+            {
+                Type driverType = Type.GetTypeFromProgID(ComObjectName);
+
+                if (driverType == null)
+                {
+                    ErrorDataSet(1, "Driver not register");
+                    return null;
+                }
+
+                try
+                {
+                    object createDriverObject = Activator.CreateInstance(driverType);
+                    return createDriverObject;
+                }
+                catch (Exception ex)
+                {
+                    ErrorDataSet(9999, ex.Message);
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Загрузка пакетов установки для определенного устройства
+        /// </summary>
+        public string LoadPackageInstall(DeviceType deviceType, DeviceModel deviceModel)
+        {
+            string path = "";
+
+            banks bank = banks.none;
+
+            switch (deviceType)
+            {
+                case DeviceType.privatbank:
+                    {
+                        bank = banks.privat_bank;
+                        break;
+                    }
+                case DeviceType.oschadbank:
+                    {
+                        bank = banks.oschad_bank;
+                        break;
+                    }
+            }
+
+            DeviceModel model = deviceModel;
+
+            var fullPath = string.Format(@"bank/{0}/terminal_model/{1}", bank, model);
+
+            return path;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace CommonClasses;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+class OperationSystem
+{
+}
