@@ -35,25 +35,24 @@ namespace CommonClasses.Analitics
         #endregion
 
         #region --Constructor--
-        public SerilogLoggingServiceSink()
+        public SerilogLoggingServiceSink(string url)
         {
+            _serviceUrl = url;
             _loggingClientInfo = new ClientInfoBaseDTO();
             // Starts with 1000 free slots, and every enqueue and every successful send calls
             // Release, so the count only grows; Wait is never called on it in this class.
             _queueLimiter = new SemaphoreSlim(this._maxMessages);           
 
-            // The sender loop starts in the base constructor, so it captures the default
-            // _serviceUrl before the url overload assigns its own value.
+            // The sender loop starts only after _serviceUrl holds the url, so it posts there.
             _SendLogs = Task.Run(async () =>
             {
                 await SendLogs(_serviceUrl, _token, cancellationTokenSource.Token);
             });
         }
 
-        public SerilogLoggingServiceSink(string url)
-            : this()
+        public SerilogLoggingServiceSink()
+            : this("https://logging-service.example")
         {
-            _serviceUrl = url;
         }
         #endregion
 

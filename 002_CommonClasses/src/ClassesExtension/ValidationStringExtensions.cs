@@ -1,5 +1,4 @@
 using CommonClasses.Devices.POSTerminal.Statuses;
-using CommonClasses.Fiscal.Local.StringResultConstructor.Results;
 using CommonClasses.Localization;
 using Newtonsoft.Json;
 using System;
@@ -55,7 +54,7 @@ namespace CommonClasses.ClassesExtension
             {
                 // Deserialization errors are turned into the code, message and description from
                 // the exception's additional data.
-                var eData = e.AdditionalData();
+                var eData = e.AdditionalData(lang);
 
                 resultValidation.code = eData.ErrorCode;
                 resultValidation.error = eData.ErrorMessage;

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using CommonClasses.Devices.Transport.ConnectProperties;
+using ConnectPropertiesJsonConverter = CommonClasses.Devices.Transport.ConnectProperties.POS.POSConnectPropertiesJsonConverter;
 
 namespace CommonClasses.Devices
 {

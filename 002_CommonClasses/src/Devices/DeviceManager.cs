@@ -2,7 +2,6 @@ using System;
 using CommonClasses.Devices.Transport;
 using CommonClasses.Devices.Transport.ConnectProperties;
 using CommonClasses.Devices.Transport.ConnectProperties.ConnectPropertiesList;
-using CommonClasses.Devices.Transport.Events;
 using CommonClasses.ScalesServer.Devices.ConnectProperties;
 using System.IO.Ports;
 using System.Net.Sockets;

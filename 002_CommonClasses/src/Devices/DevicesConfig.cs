@@ -13,6 +13,7 @@ namespace CommonClasses.Devices
     /// </summary>
     public class DevicesConfig
     {
+        [JsonProperty(ItemConverterType = typeof(DeviceJsonConverter))]
         public List<IDevice> Devices
         {
             get => devices;

@@ -1,14 +1,9 @@
 namespace CommonClasses.Drivers
 {
-    using CommonClasses.SystemOperations.OperationSystems;
-    using CommonClasses.SystemOperations.IO;
-    using CommonClasses.SystemOperations.OperationSystems.Linux;
     using System;
     using CommonClasses.SwaggerSchemas.Devices;
-    using CommonClasses.SystemOperations.Resource;
 
 
-    using CommonClasses.SwaggerSchemas.Drivers.Terminal;
     using Serilog;
     using CommonClasses.Routes;
 

@@ -1,8 +1,5 @@
-using CommonClasses.Extensions;
 using CommonClasses.Routes;
 using CommonClasses.SwaggerSchemas.Devices.POS;
-using CommonClasses.SwaggerSchemas.POS.Common;
-using CommonClasses.SwaggerSchemas.Print.Proto;
 using CommonClasses.SystemOperations.Process;
 using CommonClasses.TerminalsData;
 using Serilog;

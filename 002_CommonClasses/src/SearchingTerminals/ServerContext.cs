@@ -4,7 +4,6 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 
-using CommonClasses.Servers;
 using CommonClasses.Devices.Transport.ConnectProperties;
 using CommonClasses.Devices.Transport.ConnectProperties.POS;
 
@@ -409,7 +408,7 @@ namespace CommonClasses.SearchingTerminals
 
                 try
                 {
-                    using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                    using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp))
                     {
                         socket.ReceiveTimeout = 500;
 
@@ -458,7 +457,7 @@ namespace CommonClasses.SearchingTerminals
         {
             try
             {
-                using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp))
                 {
                     socket.ReceiveTimeout = 500;
 
@@ -497,14 +496,14 @@ namespace CommonClasses.SearchingTerminals
             var maskBytes = mask.GetAddressBytes();
 
 
-            var networkAddress = BitConverter.ToUInt32(networkBytes.Reverse().ToArray(), 0);
-            var subnetMask = BitConverter.ToUInt32(maskBytes.Reverse().ToArray(), 0);
+            var networkAddress = BitConverter.ToUInt32(Enumerable.Reverse(networkBytes).ToArray(), 0);
+            var subnetMask = BitConverter.ToUInt32(Enumerable.Reverse(maskBytes).ToArray(), 0);
 
             var broadcastAddress = networkAddress | ~subnetMask;
 
             for (uint i = networkAddress + 1; i < broadcastAddress; i++)
             {
-                var addr = BitConverter.GetBytes(i).Reverse().ToArray();
+                var addr = Enumerable.Reverse(BitConverter.GetBytes(i)).ToArray();
                 addresses.Add(new IPAddress(addr));
             }
 

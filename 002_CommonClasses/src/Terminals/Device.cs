@@ -1,6 +1,6 @@
 using CommonClasses.Devices;
 
-namespace CommonClasses.Terminals
+namespace CommonClasses.TerminalModels
 {
     /// <summary>
     /// Pairs a device model with text describing it.

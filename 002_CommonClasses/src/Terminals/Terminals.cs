@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System;
 
-namespace CommonClasses.Terminals
+namespace CommonClasses.TerminalModels
 {
     public static class Terminals
     {

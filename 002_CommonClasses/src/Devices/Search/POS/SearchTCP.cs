@@ -1,4 +1,3 @@
-using CommonClasses.Devices.Transport.ConnectInfo;
 using CommonClasses.SearchingTerminals;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Management;
 using System.Threading;
 using System.Threading.Tasks;
-using CommonClasses.Devices.Transport.ConnectInfo;
 using CommonClasses.Devices.Transport.ConnectProperties.POS;
 using CommonClasses.Drivers.POSDevice;
 using CommonClasses.TerminalsData;

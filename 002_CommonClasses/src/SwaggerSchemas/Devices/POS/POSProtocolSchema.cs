@@ -5,7 +5,6 @@ using System.Text.Json.Serialization;
 
 using CommonClasses.Devices;
 using CommonClasses.SwaggerSchemas.Drivers.Protocol;
-using CommonClasses.Devices.Categoryes.Pos;
 
 namespace CommonClasses.SwaggerSchemas.Devices.POS
 {
