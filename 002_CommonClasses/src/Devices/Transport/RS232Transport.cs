@@ -442,10 +442,10 @@ namespace CommonClasses.Devices.Transport
                 {
                     tcs.TrySetException(ex);
                 }
-            }, cancellationToken);
+            });
 
-            // Task.Run throws TaskCanceledException if cancellation happens before it starts, and
-            // that case also becomes null.
+            // Task.Run gets no token, so a token cancelled before the loop starts also ends the loop
+            // and becomes null.
             try
             {
                 return await tcs.Task;

@@ -54,9 +54,12 @@ namespace CommonClasses.Devices.Transport
 
             try
             {
-                // A closed TcpClient can't connect again, so a new one takes its place.
-                if (client.Client == null)
+                // A closed or dropped TcpClient can't connect again, so a new one takes its place.
+                if (client.Client == null || stream != null)
+                {
+                    client.Dispose();
                     client = new TcpClient { ReceiveTimeout = _readTimeout };
+                }
 
                 client.Connect(_host, _port);
                 stream = client.GetStream();
