@@ -2,9 +2,9 @@
 // a JSON array of objects in the file named by the WMI_STUB_DEVICES environment variable, e.g.
 // [{ "Name": "USB Serial Device (COM3)", "PNPDeviceID": "USB\\VID_11CA&PID_0220\\1",
 //    "HardwareID": ["USB\\VID_11CA&PID_0220&REV_0100"], "ConfigManagerErrorCode": 0 }].
-// Only the WQL shapes the library sends are parsed: SELECT * | props FROM class
-// [WHERE prop LIKE 'pattern' | prop = value, joined by AND / OR]. Win32_DeviceChangeEvent events
-// are raised by polling that file: EventType 2 when it gains a device, 3 when it loses one.
+// Only the WQL shape the library sends is parsed: SELECT * FROM class [WHERE prop LIKE 'pattern' |
+// prop = number]. Win32_DeviceChangeEvent events are raised by polling that file: EventType 2 when
+// it gains a device, 3 when it loses one.
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.IO;
@@ -14,13 +14,13 @@ using System.Threading;
 
 namespace System.Management
 {
-    public class ManagementBaseObject
+    public class ManagementObject
     {
-        internal readonly IDictionary<string, object> Properties;
+        private readonly IDictionary<string, object> _properties;
 
-        internal ManagementBaseObject(IDictionary<string, object> properties)
+        internal ManagementObject(IDictionary<string, object> properties)
         {
-            Properties = properties;
+            _properties = properties;
         }
 
         /// <summary>
@@ -30,29 +30,8 @@ namespace System.Management
 
         public object GetPropertyValue(string propertyName)
         {
-            return Properties.TryGetValue(propertyName, out object value) ? value : null;
+            return _properties.TryGetValue(propertyName, out object value) ? value : null;
         }
-    }
-
-    public class ManagementObject : ManagementBaseObject
-    {
-        internal ManagementObject(IDictionary<string, object> properties) : base(properties)
-        {
-        }
-    }
-
-    public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>
-    {
-        private readonly List<ManagementBaseObject> _items;
-
-        internal ManagementObjectCollection(List<ManagementBaseObject> items)
-        {
-            _items = items;
-        }
-
-        public IEnumerator<ManagementBaseObject> GetEnumerator() => _items.GetEnumerator();
-
-        Collections.IEnumerator Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class ManagementObjectSearcher : IDisposable
@@ -67,14 +46,11 @@ namespace System.Management
         /// <summary>
         /// Reads the device file anew on every call.
         /// </summary>
-        public ManagementObjectCollection Get()
+        public List<ManagementObject> Get()
         {
             var query = new Wql(_query, "Win32_PnPEntity");
 
-            return new ManagementObjectCollection(Wql.ReadEntities()
-                .Where(query.Matches)
-                .Select(entity => (ManagementBaseObject)new ManagementObject(query.Project(entity)))
-                .ToList());
+            return Wql.ReadEntities().Where(query.Matches).Select(entity => new ManagementObject(entity)).ToList();
         }
 
         public void Dispose()
@@ -169,7 +145,7 @@ namespace System.Management
 
             foreach (int eventType in eventTypes)
             {
-                var changeEvent = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase) { { "EventType", eventType } };
+                var changeEvent = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase) { { "EventType", (long)eventType } };
                 if (_query.Matches(changeEvent))
                 {
                     EventArrived?.Invoke(this, new EventArrivedEventArgs());
@@ -179,56 +155,42 @@ namespace System.Management
     }
 
     /// <summary>
-    /// A parsed "SELECT * | p1, p2 FROM class [WHERE condition]" query.
+    /// A parsed "SELECT * FROM class [WHERE prop LIKE 'pattern' | prop = number]" query.
     /// </summary>
     internal class Wql
     {
-        private static readonly Regex Token = new Regex(@"\s*('(?:[^']|'')*'|-?\d+|\w+|=|,|\*)", RegexOptions.Compiled);
+        private static readonly Regex Shape = new Regex(
+            @"^\s*SELECT\s+\*\s+FROM\s+(\w+)(?:\s+WHERE\s+(\w+)\s+(?:LIKE\s+'((?:[^']|'')*)'|=\s*(-?\d+)))?\s*$",
+            RegexOptions.IgnoreCase);
 
-        private readonly List<string> _tokens = new List<string>();
-        private int _pos;
-        private readonly List<string> _select = new List<string>();
         private readonly Func<IDictionary<string, object>, bool> _where = _ => true;
 
         public Wql(string query, string expectedClass)
         {
-            int at = 0;
-            for (Match m = Token.Match(query); m.Success && m.Index == at; m = m.NextMatch())
+            Match m = Shape.Match(query);
+            if (!m.Success) throw new InvalidOperationException($"Invalid query: {query}");
+            if (!m.Groups[1].Value.Equals(expectedClass, StringComparison.OrdinalIgnoreCase))
             {
-                _tokens.Add(m.Groups[1].Value);
-                at = m.Index + m.Length;
+                throw new InvalidOperationException($"Invalid class {m.Groups[1].Value}: the WMI stand-in serves only {expectedClass}");
             }
-            if (query.Substring(at).Trim().Length > 0) throw Error(query);
 
-            Expect("SELECT");
-            do
+            string property = m.Groups[2].Value;
+            if (m.Groups[3].Success)
             {
-                _select.Add(Next());
-            } while (TryTake(","));
-            if (_select.Contains("*") && _select.Count > 1) throw Error(query);
-            Expect("FROM");
-            string className = Next();
-            if (!className.Equals(expectedClass, StringComparison.OrdinalIgnoreCase))
-            {
-                throw new InvalidOperationException($"Invalid class {className}: the WMI stand-in serves only {expectedClass}");
+                // LIKE: % is any run of characters, _ any one character, case ignored.
+                string text = m.Groups[3].Value.Replace("''", "'");
+                var pattern = new Regex("^" + string.Concat(text.Select(c => c == '%' ? ".*" : c == '_' ? "." : Regex.Escape(c.ToString()))) + "$",
+                    RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                _where = e => e.TryGetValue(property, out object v) && v is string s && pattern.IsMatch(s);
             }
-            if (TryTake("WHERE")) _where = ParseOr();
-            if (_pos != _tokens.Count) throw Error(query);
+            else if (m.Groups[4].Success)
+            {
+                long number = long.Parse(m.Groups[4].Value);
+                _where = e => e.TryGetValue(property, out object v) && v != null && !(v is string) && Convert.ToInt64(v) == number;
+            }
         }
 
         public bool Matches(IDictionary<string, object> entity) => _where(entity);
-
-        public IDictionary<string, object> Project(IDictionary<string, object> entity)
-        {
-            if (_select.Contains("*")) return entity;
-
-            var projected = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            foreach (string name in _select)
-            {
-                if (entity.TryGetValue(name, out object value)) projected[name] = value;
-            }
-            return projected;
-        }
 
         /// <summary>
         /// Reads the device file into property maps: strings, string arrays, numbers (as long),
@@ -249,81 +211,5 @@ namespace System.Management
                     StringComparer.OrdinalIgnoreCase))
                 .ToList();
         }
-
-        private Func<IDictionary<string, object>, bool> ParseOr()
-        {
-            var left = ParseAnd();
-            while (TryTake("OR"))
-            {
-                var l = left;
-                var r = ParseAnd();
-                left = e => l(e) || r(e);
-            }
-            return left;
-        }
-
-        private Func<IDictionary<string, object>, bool> ParseAnd()
-        {
-            var left = ParseComparison();
-            while (TryTake("AND"))
-            {
-                var l = left;
-                var r = ParseComparison();
-                left = e => l(e) && r(e);
-            }
-            return left;
-        }
-
-        /// <summary>
-        /// prop LIKE 'pattern' (% any run, _ any one character, no case) or prop = 'text' | number.
-        /// </summary>
-        private Func<IDictionary<string, object>, bool> ParseComparison()
-        {
-            string property = Next();
-            bool like = TryTake("LIKE");
-            if (!like) Expect("=");
-            string literal = Next();
-            bool isText = literal.StartsWith("'");
-            string text = isText ? literal.Substring(1, literal.Length - 2).Replace("''", "'") : literal;
-
-            if (like)
-            {
-                if (!isText) throw Error(literal);
-                var pattern = new Regex("^" + string.Concat(text.Select(c => c == '%' ? ".*" : c == '_' ? "." : Regex.Escape(c.ToString()))) + "$",
-                    RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                return e => e.TryGetValue(property, out object v) && v is string s && pattern.IsMatch(s);
-            }
-
-            if (isText)
-            {
-                return e => e.TryGetValue(property, out object v) && v is string s && s.Equals(text, StringComparison.OrdinalIgnoreCase);
-            }
-
-            long number = long.Parse(text);
-            return e => e.TryGetValue(property, out object v) && v != null && !(v is string) && Convert.ToInt64(v) == number;
-        }
-
-        private string Next()
-        {
-            if (_pos >= _tokens.Count) throw Error("end of query");
-            return _tokens[_pos++];
-        }
-
-        private bool TryTake(string keyword)
-        {
-            if (_pos < _tokens.Count && _tokens[_pos].Equals(keyword, StringComparison.OrdinalIgnoreCase))
-            {
-                _pos++;
-                return true;
-            }
-            return false;
-        }
-
-        private void Expect(string keyword)
-        {
-            if (!TryTake(keyword)) throw Error(_pos < _tokens.Count ? _tokens[_pos] : "end of query");
-        }
-
-        private static InvalidOperationException Error(string near) => new InvalidOperationException($"Invalid query near: {near}");
     }
 }
