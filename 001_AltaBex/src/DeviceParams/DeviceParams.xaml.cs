@@ -20,13 +20,13 @@ using AltaBex.Controls;
 using System.Windows.Threading;
 using System.Linq;
 using CommonClasses;
-using CommonClasses.Devices.POSTerminal.Settings;
 using CommonClasses.Devices.POSTerminal.Statuses;
 using CommonClasses.Devices.Transport.Enums;
 using CommonClasses.Devices.Transport.ConnectProperties.POS;
 using AltaBex.DeviceParams.Models;
 using CommonClasses.TerminalsData;
 using MessageBox = AltaBex.DialogWindow.MessageBox;
+using ConnectType = CommonClasses.Devices.Transport.Enums.ConnectType;
 
 namespace AltaBex.DeviceParams
 {
@@ -143,14 +143,14 @@ namespace AltaBex.DeviceParams
             ChangeElementContent(btnTestConnect, "TestConnect"); 
             btnTestConnect.ButtonContentOnLoading = (string)App._loc["Connect", btnSearch.ButtonContent];
 
-            this.ConfigName.Tag = App._loc["ConfigName", this.ConfigName.Tag];
-            this.CodeRegistation.Tag = App._loc["CodeRegistation", this.CodeRegistation.Tag];
+            this.ConfigName.Tag = App._loc["ConfigName", (string)this.ConfigName.Tag];
+            this.CodeRegistation.Tag = App._loc["CodeRegistation", (string)this.CodeRegistation.Tag];
 
             ChangeElementContent(TypeConnect, "TypeConnect");
 
 
             this.Bank.Caption = (string)App._loc["Bank", this.Bank.Caption];
-            this.UserBankName.Tag = App._loc["BankName", this.UserBankName.Tag];
+            this.UserBankName.Tag = App._loc["BankName", (string)this.UserBankName.Tag];
             this.Model.Caption = (string)App._loc["Model", this.Model.Caption];
             this.Protocol.Caption = (string)App._loc["Protocol", this.Protocol.Caption];
 
@@ -158,11 +158,11 @@ namespace AltaBex.DeviceParams
 
             this.TCP_IP.Caption = (string)App._loc["IP", this.TCP_IP.Caption];
             this.TCP_IP.ErrorCaption = (string)App._loc["IpError", this.TCP_IP.ErrorCaption];
-            this.TCP_Port.Tag = App._loc["Port", this.TCP_Port.Tag];
+            this.TCP_Port.Tag = App._loc["Port", (string)this.TCP_Port.Tag];
 
             ChangeElementContent(RS232_Port, "Port");
             ChangeElementContent(RS232_Baudrate, "Baudrate");
-            this.Serial_Port.Tag = App._loc["Port", this.Serial_Port.Tag];
+            this.Serial_Port.Tag = App._loc["Port", (string)this.Serial_Port.Tag];
             ChangeElementContent(Serial_Baudrate, "Baudrate");
             ChangeElementContent(Merchant, "MerchantID");
 
@@ -199,7 +199,7 @@ namespace AltaBex.DeviceParams
                     {
                         if ((_obj as Button).Content is string)
                         {
-                            (_obj as Button).Content = App._loc[_key, (_obj as Button).Content];
+                            (_obj as Button).Content = App._loc[_key, (string)(_obj as Button).Content];
                             bOK = true;
                         }
                         else
@@ -394,12 +394,12 @@ namespace AltaBex.DeviceParams
                 // Setting DialogResult on a window opened with ShowDialog also closes it and
                 // returns true to the caller.
                 DialogResult = true;
-                SelectedButton = DialogWindow.DialogResult.OK;
+                SelectedButton = System.Windows.Forms.DialogResult.OK;
                 Close();
             }
             else
             {
-                SelectedButton = DialogWindow.DialogResult.Cancel;
+                SelectedButton = System.Windows.Forms.DialogResult.Cancel;
             }
 
             // Focus is cleared so the Save button doesn't keep its focused look after the dialog.
@@ -506,7 +506,7 @@ namespace AltaBex.DeviceParams
                     // Installation starts only if the dialog returned true and the user pressed
                     // the first button, which maps to OK. Closing the box or pressing "No" goes to
                     // the cancel message.
-                    if (this.ShowDialogAbove(messageBox) == true && messageBox.SelectedButton == DialogWindow.DialogResult.OK)
+                    if (this.ShowDialogAbove(messageBox) == true && messageBox.SelectedButton == System.Windows.Forms.DialogResult.OK)
                     {
                         try
                         {
@@ -628,11 +628,11 @@ namespace AltaBex.DeviceParams
             // other result, Yes closes this settings window.
             if (resultOperation == (string)App._loc["msgSearchNotResultIP"])
             {
-                actions.Add(DialogWindow.DialogResult.OK, () => App.openWebPage(App.UrlInstruction));
+                actions.Add(System.Windows.Forms.DialogResult.OK, () => App.openWebPage(App.UrlInstruction));
             }
             else
             {
-                actions.Add(DialogWindow.DialogResult.Yes, () => Close());
+                actions.Add(System.Windows.Forms.DialogResult.Yes, () => Close());
             }
 
             return actions;

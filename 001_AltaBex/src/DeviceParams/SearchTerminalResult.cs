@@ -1,4 +1,4 @@
-using AltaBex.CommonClasses.Devices.POSTerminal.Statuses;
+using CommonClasses.Devices.POSTerminal.Statuses;
 using System.Collections.Generic;
 
 namespace AltaBex.DeviceParams

@@ -15,17 +15,17 @@ namespace AltaBex.Extensions
     {
         public static void ApplyStyling(this TextBlock textBlock)
         {
+            textBlock.ApplyTextStyle();
             textBlock.ApplyColorScheme();
             textBlock.ApplyHyperlinks();
-            textBlock.ApplyTextStyle();
         }
 
         public static void ApplyColorScheme(this TextBlock textBlock)
         {
             // Text is cut at every "{{{" and "}}}", so "a {{{red:b}}} c" gives "a ", "red:b" and "
-            // c". With no markers there is one part and the text is left untouched.
+            // c". Text with no markers is left untouched.
             var parts = textBlock.Text.Split(new[] { "{{{", "}}}" }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Count() > 1)
+            if (textBlock.Text.Contains("{{{"))
             {
                 // Setting Text to empty also clears Inlines, so the runs added below replace the
                 // original text.
@@ -122,10 +122,11 @@ namespace AltaBex.Extensions
 
         public static void ApplyTextStyle(this TextBlock textBlock)
         {
-            // The alignment here acts on the whole TextBlock, not just one run. This step reads
-            // Text again after the earlier passes, so it works on the runs' combined plain text.
+            // The alignment here acts on the whole TextBlock, not just one run. This step runs
+            // first and rebuilds the runs from plain text, so the later passes colour and link
+            // them; text without "<<<" is left untouched.
             var parts = textBlock.Text.Split(new[] { "<<<", ">>>" }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Count() > 0)
+            if (textBlock.Text.Contains("<<<"))
             {
                 textBlock.Text = string.Empty;
                 foreach (var part in parts)

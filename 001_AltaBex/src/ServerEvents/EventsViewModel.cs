@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using static CommonClasses.Logger;
+using CommonClasses.Logger;
 
 namespace AltaBex.ServerEvents
 {
@@ -42,11 +42,11 @@ namespace AltaBex.ServerEvents
 
         public ObservableCollection<ItemData> listFilterTypeLog { get; set; } = new ObservableCollection<ItemData>() {
             new ItemData(){ value = null, description = "Всі дані" },
-            new ItemData(){ value = LogType.INFORMATION, description = "Інформація" },
-            new ItemData(){  value = LogType.DEBUG, description = "Відлагодження" },
-            new ItemData(){  value = LogType.WARNING, description = "Попередження" },
-            new ItemData(){  value = LogType.ERROR, description = "Помилка" },
-            new ItemData(){ value = LogType.FATAL, description = "Критична помилка" },
+            new ItemData(){ value = LogType.Info, description = "Інформація" },
+            new ItemData(){  value = LogType.Debug, description = "Відлагодження" },
+            new ItemData(){  value = LogType.Warning, description = "Попередження" },
+            new ItemData(){  value = LogType.Error, description = "Помилка" },
+            new ItemData(){ value = LogType.Fatal, description = "Критична помилка" },
         };
         public ObservableCollection<ItemData> listTerminalsId { get; set; } = new ObservableCollection<ItemData>() {
             new ItemData(){ value = null, description = "Всі термінали" }

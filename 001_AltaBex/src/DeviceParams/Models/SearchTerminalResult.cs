@@ -1,4 +1,3 @@
-using CommonClasses.IDevices.POSTerminal.ICOSPOS;
 using CommonClasses.TerminalsData;
 using System.Collections.Generic;
 

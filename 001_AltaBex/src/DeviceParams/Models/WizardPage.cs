@@ -1,4 +1,3 @@
-using SelriVia.NavigationStore;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Controls;

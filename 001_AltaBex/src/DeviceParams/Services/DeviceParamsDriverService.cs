@@ -2,8 +2,6 @@ using AltaBex.DeviceParams.Services;
 using CommonClasses;
 using CommonClasses.Devices.POSTerminal.Statuses;
 using CommonClasses.Drivers;
-using CommonClasses.IDevices.POSTerminal.ICOSPOS;
-using CommonClasses.Interfaces.Devices.POSTerminal;
 using CommonClasses.Routes;
 using CommonClasses.TerminalsData;
 using System;
@@ -46,28 +44,20 @@ namespace AltaBex.DeviceParams.Services
             string nameBank = string.Empty;
             switch (deviceType)
             {
-                case DeviceType.OschadBank:
+                case DeviceType.oschadbank:
                     nameBank = "oschad_bank";
                     break;
-                case DeviceType.PrivatBank:
+                case DeviceType.privatbank:
                     nameBank = "privat_bank";
                     break;
-                case DeviceType.RBR:
-                case DeviceType.CardReader:
-                case DeviceType.RedrabbitMFD:
-                case DeviceType.OmegaTelecom:
-                case DeviceType.Undefined:
+                case DeviceType.none:
                     nameBank = "oschad_bank";
-                    break;
-                case DeviceType.PayPass:
-                    break;
-                case DeviceType.Checkbox:
                     break;
                 default:
                     break;
             }
 
-            string model = deviceModel == DeviceModel.rev2 ? DeviceModel.rev2_0.ToString().ToLower() : deviceModel.ToString().ToLower();
+            string model = deviceModel.ToString().ToLower();
 
             Routes route = new Routes
             {
@@ -108,28 +98,20 @@ namespace AltaBex.DeviceParams.Services
             string nameBank = string.Empty;
             switch (deviceType)
             {
-                case DeviceType.OschadBank:
+                case DeviceType.oschadbank:
                     nameBank = "oschad_bank";
                     break;
-                case DeviceType.PrivatBank:
+                case DeviceType.privatbank:
                     nameBank = "privat_bank";
                     break;
-                case DeviceType.RBR:
-                case DeviceType.CardReader:
-                case DeviceType.RedrabbitMFD:
-                case DeviceType.OmegaTelecom:
-                case DeviceType.Undefined:
+                case DeviceType.none:
                     nameBank = "oschad_bank";
-                    break;
-                case DeviceType.PayPass:
-                    break;
-                case DeviceType.Checkbox:
                     break;
                 default:
                     break;
             }
 
-            string model = deviceModel == DeviceModel.rev2 ? DeviceModel.rev2_0.ToString().ToLower() : deviceModel.ToString().ToLower();
+            string model = deviceModel.ToString().ToLower();
 
             var route = new Routes
             {

@@ -1,7 +1,6 @@
 using AltaBex.DeviceParams.Models;
 using CommonClasses.Devices.POSTerminal.Statuses;
 using CommonClasses.Devices.Transport.ConnectProperties.POS;
-using CommonClasses.IDevices.POSTerminal.ICOSPOS;
 using CommonClasses.TerminalsData;
 using System;
 using System.Collections.Generic;

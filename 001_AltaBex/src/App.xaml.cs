@@ -1,0 +1,53 @@
+using System;
+using System.Diagnostics;
+using System.Windows;
+using CommonClasses;
+using CommonClasses.Consts;
+using Serilog;
+
+namespace AltaBex
+{
+    /// <summary>
+    /// The start: settings from the command line, the texts of the languages folder, then the
+    /// terminal settings window.
+    /// </summary>
+    public partial class App : Application
+    {
+        public const string UrlInstruction = "https://vendor.example/instruction";
+        public const string UrlTelegramBot = "https://vendor.example/telegram-bot";
+
+        public static AltaBex.Localization.Localization _loc;
+
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            // --langs names the languages folder; without it ProgramSettings takes
+            // <app folder>/localization.
+            var programSettings = new ProgramSettings(e.Args);
+            _loc = new AltaBex.Localization.Localization((string)programSettings.ConstsEnv[TypeConst.pathLangs]);
+
+            // The terminal settings window opens here once DeviceParams builds again (issue 9):
+            // MainWindow = new DeviceParams.DeviceParams(); MainWindow.Show();
+        }
+
+        public static void openWebPage(string url)
+        {
+            startProcess(url);
+        }
+
+        /// <summary>
+        /// Hands the name to the shell, which picks the handler: the browser for a URL, the
+        /// console for a .msc file. A failure is logged, not thrown into the caller's click.
+        /// </summary>
+        public static void startProcess(string fileName)
+        {
+            try
+            {
+                Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
+            }
+            catch (Exception e)
+            {
+                Log.Error("startProcess > " + e.Message);
+            }
+        }
+    }
+}
