@@ -638,7 +638,7 @@ namespace CommonClasses
                     var subDirectories = path.Split(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (var subDir in subDirectories)
                     {
-                        currentPath = currentPath == string.Empty ? subDir.Contains(":") ? subDir + @"\" : subDir : Path.Combine(currentPath, subDir);
+                        currentPath = currentPath == string.Empty ? subDir.Contains(":") ? subDir + @"\" : Path.Combine(Path.GetPathRoot(path), subDir) : Path.Combine(currentPath, subDir);
                         if (!Directory.Exists(currentPath))
                         {
                             Directory.CreateDirectory(currentPath);
@@ -1097,7 +1097,7 @@ namespace CommonClasses
                     if (!new DirectoryInfo(PathApplication).DirectoryCompare(GetFilesChanges(actualVersion, OS), out changedFiles))
                     {
                         // load files to updateDirectory
-                        isLoadingErrors = !DownloadFilesChanged((from item in changedFiles select item.file).ToArray(), Path.Combine(PathUpdate, actualVersion));
+                        isLoadingErrors = !DownloadFilesChanged((from item in changedFiles select item.file.Replace("server_new.json", "server.json")).ToArray(), Path.Combine(PathUpdate, actualVersion));
                     }
 
                     // create version backup

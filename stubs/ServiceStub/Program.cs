@@ -4,6 +4,13 @@
 // line with an absolute URI (GET http://host/path, as sent through http_proxy) is routed on its path.
 // Every answer is read from the folder given (versions, channels, MD5 of files, packages, devices.json);
 // posted log events are appended, one line each, to {logs}/analytics.log and {logs}/errors.log.
+// Folder layout (a version's file list, with MD5s, is computed from its files/ folder; packages are the first file of theirs):
+//   components/{component}/{channel}/{version}/{platform}/files/...        files of the version, sub-folders kept
+//   components/{component}/{channel}/{version}/{platform}/install|archive/  installer or archive package
+//   components/{component}/{channel}/{version}/critical                    present: the version is critical
+//   drivers/vendor/{idVendor}/product/{idProduct}/os/{archOS}/             terminal driver installer
+//   drivers/bank/{bank}/terminal_model/{model}/                            protocol driver installer
+//   devices.json                                                           the POS server's device list
 // Usage: ServiceStub [port] [folder] [logs folder]   (or SERVICE_STUB_PORT, SERVICE_STUB_ROOT, SERVICE_STUB_LOGS)
 using System.Net;
 using System.Net.Sockets;

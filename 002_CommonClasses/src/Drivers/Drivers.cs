@@ -150,6 +150,13 @@ namespace CommonClasses.Drivers
 
             var fullPath = string.Format(@"bank/{0}/terminal_model/{1}", bank, model);
 
+            // the package of that route, downloaded from the update service (as POSTerminals does)
+            var route = new Routes { server = "api.update-host.example", service = "update-service" };
+            if (route.CreateClient())
+            {
+                path = RouteDrivers.GetInstallPackageOfProtocol(route, bank.ToString(), model.ToString()) ?? "";
+            }
+
             return path;
         }
     }

@@ -9,19 +9,26 @@ namespace CommonClasses.SystemOperations.Process
     public class ProcessRunner
     {
         /// <summary>
-        /// Start fileName with arguments, elevated ("runas" through the shell) when asAdmin;
+        /// Start fileName with arguments, elevated ("runas" through the shell) when asAdmin on Windows;
         /// the task gives the exit code, -1 when no process was started
         /// </summary>
         public Task<int> StartProcess(string fileName, string arguments, bool asAdmin)
         {
             return Task.Run(() =>
             {
+                // "runas" is Windows only; elsewhere a downloaded file first needs its execute bit
+                bool windows = System.Environment.OSVersion.Platform == System.PlatformID.Win32NT;
+                using (var chmod = windows ? null : System.Diagnostics.Process.Start("chmod", $"u+x \"{fileName}\""))
+                {
+                    chmod?.WaitForExit();
+                }
+
                 var startInfo = new ProcessStartInfo(fileName, arguments ?? "")
                 {
-                    UseShellExecute = asAdmin,
+                    UseShellExecute = asAdmin && windows,
                     CreateNoWindow = !asAdmin
                 };
-                if (asAdmin)
+                if (asAdmin && windows)
                 {
                     startInfo.Verb = "runas";
                 }
