@@ -129,10 +129,13 @@ public class ServerConfig
 
     private string _client = string.Empty;
 
+    /// <summary>
+    /// The id the logging service knows this installation by; setting it hands it to the logging sink.
+    /// </summary>
     public string client
     {
         get { return _client; }
-        set { if (!_client.Equals(value)) { _client = value; } }
+        set { if (!_client.Equals(value)) { _client = value; Analitics.SerilogLoggingServiceSink.SetClientID(value); } }
     }
 
     #endregion

@@ -52,6 +52,8 @@ public class LibraryTests
         }
     }
 
+    // Loading a config sets the logging sink's client id, which LoggingTests read.
+    [Collection("Logging")]
     public class ServerConfigFile
     {
         [Fact]

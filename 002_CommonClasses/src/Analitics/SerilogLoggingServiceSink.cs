@@ -28,7 +28,7 @@ namespace CommonClasses.Analitics
         string _token = "YOUR_LOGGING_SERVICE_TOKEN";
         int _maxMessages = 1000;
         int _repeatTask = 1; //seconds
-        string _clientId = string.Empty;
+        static string _clientId = string.Empty;
 
         CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
@@ -101,7 +101,10 @@ namespace CommonClasses.Analitics
         #endregion
 
         #region --Public funcs--
-        public void SetClientID(string clientId)
+        /// <summary>
+        /// One id for every sink of the process; ServerConfig.client sets it.
+        /// </summary>
+        public static void SetClientID(string clientId)
         {
             _clientId = clientId;
         }
