@@ -6,7 +6,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
-dotnet build CommonClasses.sln -v q -nologo
+dotnet build CommonClasses.sln -v q -nologo -clp:ErrorsOnly
 
 HOSTS="cct1 cct2 cct3"
 PIDS=()

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
@@ -7,6 +8,7 @@ using System.Threading;
 using CommonClasses.Devices.Transport.ConnectProperties;
 using CommonClasses.Devices.Transport.ConnectProperties.POS;
 
+using Newtonsoft.Json;
 using Serilog;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,9 +24,34 @@ namespace CommonClasses.SearchingTerminals
         public static uint Server_Port = 9020;
 
         public static string RouteDevices = "api/devices/";
+        /// <summary>
+        /// Addresses of the terminals of connectType in the local server's device list: "host:port"
+        /// for tcp, "COM{port}" for rs232, the device path for serial. Empty when the list can't be read.
+        /// </summary>
         public static string[] GetTerminalsTypeConnect(ConnectType connectType)
         {
             List<string> TerminalsAvailability = new List<string>();
+            try
+            {
+                using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) })
+                {
+                    string json = client.GetStringAsync($"http://{Server_IP}:{Server_Port}/{RouteDevices}").ConfigureAwait(false).GetAwaiter().GetResult();
+
+                    foreach (var device in JsonConvert.DeserializeObject<List<DeviceDTO>>(json) ?? new List<DeviceDTO>())
+                    {
+                        if (device.properties is TCPConnectPropertiesPOS tcp && connectType == ConnectType.tcp)
+                            TerminalsAvailability.Add($"{tcp.Host}:{tcp.Port}");
+                        else if (device.properties is RS232ConnectPropertiesPOS rs232 && connectType == ConnectType.rs232)
+                            TerminalsAvailability.Add($"COM{rs232.Port}");
+                        else if (device.properties is LinuxRS232ConnectPropertiesPOS serial && connectType == ConnectType.serial)
+                            TerminalsAvailability.Add(serial.Port);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Error($"GET {RouteDevices} > {e.Message}");
+            }
             return TerminalsAvailability.ToArray();
         }
     }
@@ -218,7 +245,10 @@ namespace CommonClasses.SearchingTerminals
                                 }
                                 else
                                 {
-                                    Task task = Task.Run(() =>
+                                    // A thread of its own: the probe blocks on its connect, whose completion
+                                    // comes through the thread pool on Linux, so blocked pool threads would
+                                    // let it miss its 500 ms.
+                                    Task task = Task.Factory.StartNew(() =>
                                     {
                                         if (CheckOpenPort(targetIpAddress, port))
                                         {
@@ -228,7 +258,7 @@ namespace CommonClasses.SearchingTerminals
                                                 availableAddresses.Add(targetIpAddress);
                                             }
                                         }
-                                    });
+                                    }, TaskCreationOptions.LongRunning);
                                     tasks.Add(task);
                                 }
                             }

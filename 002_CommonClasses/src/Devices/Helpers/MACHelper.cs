@@ -20,9 +20,14 @@ namespace CommonClasses.Devices.Helpers
     {
         private const int PingTimeout = 1000;
 
+        // Hosts that answered a ping here: the ARP table may keep a host's old address for a while
+        // after it moved, and that stale entry must not count as its current one.
+        private readonly HashSet<string> _answered = new HashSet<string>();
+
         /// <summary>
-        /// Pings every host so the ARP table holds their current MACs. A MAC not found at its host
-        /// may have moved, so the local subnet holding that host (at most its /24) is pinged too.
+        /// Pings every host so the ARP table holds their current MACs. A host that doesn't answer, or
+        /// whose MAC isn't found there, may have moved, so the local subnet holding that host (at most
+        /// its /24) is pinged too.
         /// </summary>
         public void RefreshArpForDevices(IEnumerable<(string Host, string Mac)> devices)
         {
@@ -31,19 +36,23 @@ namespace CommonClasses.Devices.Helpers
             PingAll(list.Select(d => d.Host).Distinct());
 
             var table = ReadArpTable();
-            var moved = list.Where(d => !table.Any(e => e.Ip == d.Host && e.Mac == NormalizeMac(d.Mac)));
+            var moved = list.Where(d => !_answered.Contains(d.Host) || !table.Any(e => e.Ip == d.Host && e.Mac == NormalizeMac(d.Mac)));
 
             PingAll(moved.SelectMany(d => LocalSubnet(d.Host)).Distinct());
         }
 
         /// <summary>
         /// Returns ip when the MAC is at that address, the MAC's other address when it moved, or
-        /// null when the ARP table doesn't hold the MAC.
+        /// null when the ARP table doesn't hold the MAC. Addresses that answered a ping win over the
+        /// rest (a terminal that blocks ping is judged by the ARP table alone).
         /// </summary>
         public string VerifyOrFindNewIp(string ip, string mac)
         {
             string wanted = NormalizeMac(mac);
             var ips = ReadArpTable().Where(e => e.Mac == wanted).Select(e => e.Ip).ToList();
+
+            if (ips.Any(_answered.Contains))
+                ips = ips.Where(_answered.Contains).ToList();
 
             return ips.Contains(ip) ? ip : ips.FirstOrDefault();
         }
@@ -53,18 +62,22 @@ namespace CommonClasses.Devices.Helpers
             return Regex.Replace(mac ?? string.Empty, "[^0-9A-Fa-f]", string.Empty).ToUpperInvariant();
         }
 
-        private static void PingAll(IEnumerable<string> hosts)
+        private void PingAll(IEnumerable<string> hosts)
         {
             Task.WaitAll(hosts.Select(PingAsync).ToArray());
         }
 
-        private static async Task PingAsync(string host)
+        private async Task PingAsync(string host)
         {
             try
             {
                 using (var ping = new Ping())
                 {
-                    await ping.SendPingAsync(host, PingTimeout).ConfigureAwait(false);
+                    if ((await ping.SendPingAsync(host, PingTimeout).ConfigureAwait(false)).Status == IPStatus.Success)
+                    {
+                        lock (_answered)
+                            _answered.Add(host);
+                    }
                 }
             }
             catch (Exception e)

@@ -138,7 +138,7 @@ namespace CommonClasses.Devices.Search.POS
         /// <returns>Возвращает пустой массив, если не найдено</returns>
         private static string[] GetTerminalsTypeConnect(ConnectType connectType)
         {
-            List<string> retValue = new List<string>();
+            List<string> retValue = new List<string>(CommonClasses.SearchingTerminals.ServerContext.GetTerminalsTypeConnect(connectType));
 
             return retValue.ToArray();
         }
