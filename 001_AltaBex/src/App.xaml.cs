@@ -18,15 +18,17 @@ namespace AltaBex
 
         public static AltaBex.Localization.Localization _loc;
 
+        public static ProgramSettings programSettings;
+
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             // --langs names the languages folder; without it ProgramSettings takes
             // <app folder>/localization.
-            var programSettings = new ProgramSettings(e.Args);
+            programSettings = new ProgramSettings(e.Args);
             _loc = new AltaBex.Localization.Localization((string)programSettings.ConstsEnv[TypeConst.pathLangs]);
 
-            // The terminal settings window opens here once DeviceParams builds again (issue 9):
-            // MainWindow = new DeviceParams.DeviceParams(); MainWindow.Show();
+            MainWindow = new DeviceParams.DeviceParams();
+            MainWindow.Show();
         }
 
         public static void openWebPage(string url)

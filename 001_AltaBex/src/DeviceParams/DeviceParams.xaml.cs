@@ -352,8 +352,26 @@ namespace AltaBex.DeviceParams
             btnSearch.IsEnabled = _type != ConnectType.BluetoothSPP;
         }
 
+        /// <summary>
+        /// Hidden pages are stepped over in the direction of travel. The page being left
+        /// validates first and, on false, the wizard stays; the page reached is initialized, and
+        /// the view model's index then shows its tab.
+        /// </summary>
         private async void SelectWizardPage(int pageNum)
         {
+            var pages = viewModel.WizardPages;
+            int step = pageNum < viewModel.IdxPageWizard ? -1 : 1;
+            while (pageNum >= 0 && pageNum < pages.Count && !pages[pageNum].Visibility)
+                pageNum += step;
+
+            if (pageNum < 0 || pageNum >= pages.Count || pageNum == viewModel.IdxPageWizard)
+                return;
+
+            if (!await pages[viewModel.IdxPageWizard].Validate())
+                return;
+
+            pages[pageNum].Initialize();
+            viewModel.IdxPageWizard = pageNum;
         }
 
         private void btnBack_Click(object sender, RoutedEventArgs e)

@@ -1,6 +1,7 @@
 using System;
 using CommonClasses.ScalesServer.Devices;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 
 namespace CommonClasses.Devices
@@ -11,6 +12,19 @@ namespace CommonClasses.Devices
     public class POSDeviceDTO : DeviceBase<DeviceModel, ProtocolType>
     {
         public override DeviceCategory DeviceCategory => DeviceCategory.POS;
+
+        /// <summary>
+        /// The bank the terminal serves.
+        /// </summary>
+        [JsonProperty("type", Required = Required.Default)]
+        [JsonConverter(typeof(StringEnumConverter))]
+        public DeviceType Type { get; set; }
+
+        /// <summary>
+        /// The bank's name as the user typed it, for a bank not in the list (DeviceType.none).
+        /// </summary>
+        [JsonProperty("bank_name", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
+        public string BankName { get; set; } = string.Empty;
     }
 
     /// <summary>

@@ -6,6 +6,7 @@ using CommonClasses.Routes;
 using CommonClasses.TerminalsData;
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 
 namespace AltaBex.DeviceParams.Services
@@ -75,22 +76,22 @@ namespace AltaBex.DeviceParams.Services
             return await StartProcessAsync(installPackage, false) == 0;
         }
 
+        /// <summary>
+        /// The installer is picked by vendor, product and this machine's OS, e.g. "win-x64".
+        /// </summary>
         public async Task<bool> DownloadAndInstallDeviceDriverAsync(string idVendor, string idProduct)
         {
-            await Task.CompletedTask;
-            return false;
+            return await POSTerminals.DownloadAndInstallDeviceDriver(idVendor, idProduct, $"win-{RuntimeInformation.OSArchitecture}");
         }
 
         public async Task<bool> InstallDriverTerminalAsync(DeviceDataUSB device)
         {
-            await Task.CompletedTask;
-            return false;
+            return await DownloadAndInstallDeviceDriverAsync(device?.VendorId, device?.DeviceId);
         }
 
         public async Task<int> StartProcessAsync(string fileName, bool asAdmin = false)
         {
-            await Task.CompletedTask;
-            return -1;
+            return await AltaBex.DeviceParams.Helpers.InstallerHelper.InstallPackageAsync(fileName, asAdmin);
         }
 
         public async Task<string> DownloadProtocolDriverPackageAsync(DeviceType deviceType, DeviceModel deviceModel)
