@@ -48,7 +48,10 @@ public sealed class NetworkTests : IDisposable
     // Moving back also forgets the scanner's neighbours, so no stale entry outlives the test.
     static void MoveCct3(string from, string to, bool back = false)
     {
-        foreach (var args in new[] { $"-n cct3 addr del {from}/28 dev eth0", $"-n cct3 addr add {to}/28 dev eth0", back ? "-n ccscan neigh flush all" : "-V" })
+        var commands = new System.Collections.Generic.List<string> { $"-n cct3 addr del {from}/28 dev eth0", $"-n cct3 addr add {to}/28 dev eth0" };
+        if (back)
+            commands.Add("-n ccscan neigh flush all");
+        foreach (var args in commands)
         {
             using var ip = Process.Start("ip", args);
             Assert.True(ip.WaitForExit(10000) && ip.ExitCode == 0, "ip " + args);
