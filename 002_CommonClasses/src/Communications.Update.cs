@@ -681,7 +681,7 @@ namespace CommonClasses
 
             if (isCreatedBackup)
             {
-                foreach (string dir in new string[] { "config", "Localization"})
+                foreach (string dir in new string[] { "config", "localization"})
                 {
                     isCreatedBackup = CopyDirectory(Path.Combine(path, dir), Path.Combine(pathBackupVersion, dir));
                     if (!isCreatedBackup)

@@ -29,8 +29,9 @@ public class LibraryTests
         public void OptionsFillConstsAndDefaultsCreateFolders()
         {
             var d = TempDir();
-            var s = new ProgramSettings(new[] { "--config", Path.Combine(d, "cfg"), "--protocol", "--logs", Path.Combine(d, "lg"), "--startup", "user", "--loaddriver", "drv.exe" }).ConstsEnv;
-            Assert.Equal(Path.Combine(d, "cfg"), s[TypeConst.pathConfig]);
+            var s = new ProgramSettings(new[] { "--config", Path.Combine(d, "a", "b", "cfg"), "--protocol", "--logs", Path.Combine(d, "lg"), "--startup", "user", "--loaddriver", "drv.exe" }).ConstsEnv;
+            Assert.Equal(Path.Combine(d, "a", "b", "cfg"), s[TypeConst.pathConfig]);
+            Assert.True(Directory.Exists(Path.Combine(d, "a", "b", "cfg")));
             Assert.Equal(Path.Combine(d, "lg"), s[TypeConst.pathLogs]);
             Assert.True(Directory.Exists(Path.Combine(d, "lg")));
             Assert.Equal(true, s[TypeConst.installProtocolDriver]);
@@ -176,7 +177,7 @@ public class LibraryTests
             Assert.Equal(("VID_11CA", "PID_0220"), (vid, pid));
             var t = Load();
             Assert.True(t.isFoundTerminals("vid_11ca", pid, out var title));
-            Assert.Null(title);
+            Assert.Equal("Verifone USB", title);
             Assert.Equal("VeriFone Inc", t.getVendorDescription(vid));
             Assert.Equal("PIN Pad VX 805", t.getProductDescription(vid, pid));
         }

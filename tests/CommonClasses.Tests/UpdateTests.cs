@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using CommonClasses.Consts;
 using CommonClasses.Drivers;
 using CommonClasses.Routes;
 using Xunit;
@@ -37,9 +38,10 @@ public class UpdateTests
             Put(stub.Root, string.Format(files, "1.1.0") + file, text);
             Put(app, file, file == "app.dll" ? "v1" : text);
         }
-        foreach (var dir in new[] { "Localization", "update", "backup" }) // as the application lays them out at startup
+        var settings = new ProgramSettings(Array.Empty<string>()).ConstsEnv; // the folders the application makes at startup
+        foreach (var dir in new[] { TypeConst.pathLangs, TypeConst.pathUpdate, TypeConst.pathBackup })
         {
-            Directory.CreateDirectory(Path.Combine(app, dir));
+            Directory.CreateDirectory(Path.Combine(app, Path.GetFileName((string)settings[dir])));
         }
         return new Update("127.0.0.1", stub.Port, "update-service", "v1", "paylink", "stable")
         {
@@ -77,6 +79,7 @@ public class UpdateTests
         Assert.False(File.Exists(Path.Combine(loaded, "readme.txt")));
         Assert.Equal("1.1.0", File.ReadAllText(Path.Combine(update.PathUpdate, "update.ver")));
         Assert.Equal("v1", File.ReadAllText(Path.Combine(update.PathBackup, "1.0.0", "app.dll")));
+        Assert.True(Directory.Exists(Path.Combine(update.PathBackup, "1.0.0", "localization")));
         Assert.True(update.isVersionLoaded("1.1.0"));
     }
 

@@ -128,6 +128,20 @@ public class UsbTests : IDisposable
     }
 
     [Fact]
+    public async Task ShippedCatalogTellsTheVendorDriverFromTheGenericOne()
+    {
+        var catalog = new Terminals(Path.Combine(AppContext.BaseDirectory, "config", "terminals.json"));
+        Assert.True(catalog.isFoundTerminals("VID_11CA", "PID_0220", out var title));
+        var hw = new[] { "USB\\VID_11CA&PID_0220&REV_0100" };
+        Write(Device($"{title} (COM7)", "USB\\V1", hw), Device("USB Serial Device (COM8)", "USB\\V2", hw));
+
+        var found = await new UsbSearch(catalog).StartAsync(CancellationToken.None);
+
+        Assert.Equal(Statuses.Installed, found.Devices.Single(d => d.Port == "COM7").DriverStatus);
+        Assert.Equal(Statuses.WrongDriver, found.Devices.Single(d => d.Port == "COM8").DriverStatus);
+    }
+
+    [Fact]
     public void SearchOnRS232_WritesThePortOfTheFirstKnownTerminal()
     {
         WriteStatusDevices();

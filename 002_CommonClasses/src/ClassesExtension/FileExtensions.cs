@@ -28,14 +28,13 @@ namespace CommonClasses.ClassesExtension
         }
 
         /// <summary>
-        /// Creates missing parents first, but returns after creating the topmost missing ancestor,
-        /// so one call may create only part of a deep path.
+        /// Creates missing parents first, then the folder itself.
         /// </summary>
         public static bool CreateDirectory(this DirectoryInfo directoryInfo)
         {
-            if (directoryInfo.Parent != null && !directoryInfo.Parent.Exists)
+            if (directoryInfo.Parent != null && !directoryInfo.Parent.Exists && !CreateDirectory(directoryInfo.Parent))
             {
-                return CreateDirectory(directoryInfo.Parent);
+                return false;
             }
             try
             {
