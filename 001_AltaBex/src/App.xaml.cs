@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Windows;
 using CommonClasses;
 using CommonClasses.Consts;
@@ -25,10 +26,16 @@ namespace AltaBex
             // --langs names the languages folder; without it ProgramSettings takes
             // <app folder>/localization.
             programSettings = new ProgramSettings(e.Args);
+            // --logs names the logs folder; the file rolls daily, as the library's LoggerContext does.
+            Log.Logger = Logs.loggerConfiguration(logsFile: Path.Combine((string)programSettings.ConstsEnv[TypeConst.pathLogs], programSettings.ConstsEnv[TypeConst.appName] + "_.log"), daysFileCountLimit: 31, SentryPointLog: null).CreateLogger();
             _loc = new AltaBex.Localization.Localization((string)programSettings.ConstsEnv[TypeConst.pathLangs]);
 
+            // The window sets DialogResult on save, which only a dialog may do; the application
+            // ends when it closes.
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
             MainWindow = new DeviceParams.DeviceParams();
-            MainWindow.Show();
+            MainWindow.ShowDialog();
+            Shutdown();
         }
 
         public static void openWebPage(string url)

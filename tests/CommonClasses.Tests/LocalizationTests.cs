@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -24,6 +25,15 @@ public class LocalizationTests
 
     [Fact]
     public void KeyRead() => Assert.Equal("Зберегти", Make()["Save", "Save"].Value);
+
+    // The window tells the "no terminal found" result by this key, which it reads with no fallback.
+    [Fact]
+    public void ShippedFileHoldsTheNoTerminalText()
+    {
+        var text = new Loc(Path.Combine(AppContext.BaseDirectory, "localization"))["msgSearchNotResultIP"];
+        Assert.False(text.ResourceNotFound);
+        Assert.NotEqual(text.Name, text.Value);
+    }
 
     [Fact]
     public void MissingKeyFallsBackToGivenText()
