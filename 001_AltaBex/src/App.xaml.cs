@@ -26,8 +26,9 @@ namespace AltaBex
             // --langs names the languages folder; without it ProgramSettings takes
             // <app folder>/localization.
             programSettings = new ProgramSettings(e.Args);
-            // --logs names the logs folder; the file rolls daily, as the library's LoggerContext does.
-            Log.Logger = Logs.loggerConfiguration(logsFile: Path.Combine((string)programSettings.ConstsEnv[TypeConst.pathLogs], programSettings.ConstsEnv[TypeConst.appName] + "_.log"), daysFileCountLimit: 31, SentryPointLog: null).CreateLogger();
+            // --logs names the logs folder; the file, named after this assembly (SelriVia), rolls daily,
+            // as the library's LoggerContext does.
+            Log.Logger = Logs.loggerConfiguration(logsFile: Path.Combine((string)programSettings.ConstsEnv[TypeConst.pathLogs], typeof(App).Assembly.GetName().Name + "_.log"), daysFileCountLimit: 31, SentryPointLog: null).CreateLogger();
             _loc = new AltaBex.Localization.Localization((string)programSettings.ConstsEnv[TypeConst.pathLangs]);
 
             // The window sets DialogResult on save, which only a dialog may do; the application
