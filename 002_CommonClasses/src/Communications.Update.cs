@@ -69,7 +69,7 @@ namespace CommonClasses
         public bool NeedUpdateLoad
         {
             get { return _needUpdateLoad; }
-            private set { if (_needUpdateLoad != value) { _needUpdateLoad = value; } }
+            private set { if (_needUpdateLoad != value) { _needUpdateLoad = value; if (_needUpdateLoad) { OnNeedUpdateLoad?.Invoke(this, new NeedUpdateLoadEventArgs(_needUpdateLoad)); } } }
         }
         public event EventHandler<NeedUpdateLoadEventArgs> OnNeedUpdateLoad;
         [SysExtension.JsonIgnore]
@@ -160,7 +160,7 @@ namespace CommonClasses
         }
         public string LastVersion
         {
-            get => LastVersionInfo.version;
+            get => LastVersionInfo?.version;
         }
         [SysExtension.JsonIgnore]
         public bool isCriticalLastVersion
@@ -1087,7 +1087,7 @@ namespace CommonClasses
 
                 try
                 {
-                    actualVersion = GetActualVersion().version;
+                    actualVersion = GetActualVersion()?.version;
                     if (actualVersion.IsNullOrEmpty() || PathApplication.IsNullOrEmpty() || PathUpdate.IsNullOrEmpty()) 
                     {
                         return; 

@@ -513,7 +513,7 @@ namespace CommonClasses.Analitics
         Info = 1,
         [System.Runtime.Serialization.EnumMember(Value = @"warning")]
         Warning = 2,
-        [System.Runtime.Serialization.EnumMember(Value = @"description")]
+        [System.Runtime.Serialization.EnumMember(Value = @"error")]
         Error = 3,
         [System.Runtime.Serialization.EnumMember(Value = @"debug")]
         Debug = 4

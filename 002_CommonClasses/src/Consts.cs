@@ -28,7 +28,8 @@ static class EnvironmentExtended
 
                     break;
                 case PlatformID.Unix:
-                    result = typeOS.linux;
+                    // Modern runtimes report macOS as Unix too.
+                    result = RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? typeOS.mac : typeOS.linux;
                     break;
                 case PlatformID.MacOSX:
                     result = typeOS.mac;

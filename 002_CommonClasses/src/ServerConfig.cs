@@ -314,7 +314,8 @@ public class ServerConfig
             if (!File.Exists(fileConfig))
             {
                 var directory = Path.GetDirectoryName(fileConfig);
-                if (!Directory.Exists(directory))
+                // A bare file name has no folder to create: it is written to the current one.
+                if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 {
                     Directory.CreateDirectory(directory);
                 }

@@ -26,7 +26,7 @@ namespace CommonClasses
         /// <summary>
         /// Текстовое пояснение ошибки.
         /// </summary>
-        [JsonProperty("description", Required = Required.Always)]
+        [JsonProperty("error", Required = Required.Always)]
         [Required(AllowEmptyStrings = true)]
         public string error { get; set; } = string.Empty;
 
@@ -37,7 +37,7 @@ namespace CommonClasses
         /// <summary>
         /// Сообщение об ошибке.
         /// </summary>
-        [JsonProperty("error", Required = Required.Always)]
+        [JsonProperty("description", Required = Required.Always)]
         [Required(AllowEmptyStrings = true)]
         public string description { get; set; } = string.Empty;
     }

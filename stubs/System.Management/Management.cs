@@ -14,7 +14,7 @@ using System.Threading;
 
 namespace System.Management
 {
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly IDictionary<string, object> _properties;
 
@@ -32,6 +32,23 @@ namespace System.Management
         {
             return _properties.TryGetValue(propertyName, out object value) ? value : null;
         }
+
+        /// <summary>
+        /// Holds no handle: the properties are plain values.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>
+    /// The rows a query gave; holds no handle.
+    /// </summary>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose()
+        {
+        }
     }
 
     public class ManagementObjectSearcher : IDisposable
@@ -46,11 +63,12 @@ namespace System.Management
         /// <summary>
         /// Reads the device file anew on every call.
         /// </summary>
-        public List<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
             var query = new Wql(_query, "Win32_PnPEntity");
-
-            return Wql.ReadEntities().Where(query.Matches).Select(entity => new ManagementObject(entity)).ToList();
+            var collection = new ManagementObjectCollection();
+            collection.AddRange(Wql.ReadEntities().Where(query.Matches).Select(entity => new ManagementObject(entity)));
+            return collection;
         }
 
         public void Dispose()
@@ -72,7 +90,7 @@ namespace System.Management
     {
     }
 
-    public class ManagementEventWatcher
+    public class ManagementEventWatcher : IDisposable
     {
         private const int PollMilliseconds = 200;
 
@@ -109,6 +127,8 @@ namespace System.Management
                 _timer = null;
             }
         }
+
+        public void Dispose() => Stop();
 
         /// <summary>
         /// A device is told apart by PNPDeviceID, then DeviceID, then Name.

@@ -98,6 +98,21 @@ public class LibraryTests
             Assert.Equal(text, File.ReadAllText(file));
             Assert.False(new ServerConfig().SaveConfig());
         }
+
+        [Fact]
+        public void BareFileNameIsCreatedInTheCurrentFolder()
+        {
+            var file = Path.GetRandomFileName() + ".json";
+            try
+            {
+                _ = new ServerConfig(file);
+                Assert.True(File.Exists(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 
     public class DevicesConfigFile
@@ -205,6 +220,9 @@ public class LibraryTests
             Assert.Equal((false, 1002), (bad.success, bad.code));
             Assert.Contains("Cannot convert 'bogus'", bad.error);
             Assert.Equal("Check the request parameters", bad.description);
+            Assert.False("99".VerificationEnum<DeviceType>().success);
+            var json = JObject.Parse(JsonConvert.SerializeObject(bad));
+            Assert.Equal((bad.error, bad.description), ((string)json["error"], (string)json["description"]));
 
             Assert.Equal(5ul, Assert.IsType<PaymentDTO>("{\"amount\":5}".VerificationJSONData<PaymentDTO>().result).amount);
             var missing = "{}".VerificationJSONData<PaymentDTO>();
@@ -235,6 +253,8 @@ public class LibraryTests
             Assert.Equal(TransactionType.Refund, TransactionTypeHelper.GetTransactionType(2));
             Assert.Equal("Оплата ✓", Base64Helper.Base64ToString(Base64Helper.StringToBase64("Оплата ✓")));
             Assert.Equal(new[] { DeviceModel.QR }, TerminalModels.Terminals.GetDeviceModels(PaymentMode.QR));
+            Assert.Equal(new[] { DeviceModel.Verifone_All }, TerminalModels.Terminals.GetDeviceModels(DeviceType.monobank, PaymentMode.classic));
+            Assert.Equal(ProtocolType.QRPay, Assert.Single(TerminalModels.Terminals.GetProtocolType(DeviceType.none, DeviceModel.QR)).Protocol);
         }
 
         [Fact]

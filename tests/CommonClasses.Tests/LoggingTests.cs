@@ -115,15 +115,20 @@ public class LoggingTests
             logger.Information("{EventType}", AnalyticEvents.App_start);
             logger.Information("{EventType} {EventData}", AnalyticEvents.Purchase, JsonConvert.SerializeObject(new BankTransactionDTO { rrn = "rrn-1", amount = 1250 }));
             logger.Error("{EventType} lost {Count}", AnalyticEvents.Devices, 2);
+            // No payload, then a payload logged as an object.
+            logger.Information("{EventType} {EventData}", AnalyticEvents.Refund, null);
+            logger.Information("{EventType} {@EventData}", AnalyticEvents.Refund, new BankTransactionDTO { rrn = "rrn-2", amount = 300 });
 
             var errors = await WaitFor(Path.Combine(stub.Logs, "errors.log"), "lost");
-            var analytics = await WaitFor(Path.Combine(stub.Logs, "analytics.log"), "purchase");
+            var analytics = await WaitFor(Path.Combine(stub.Logs, "analytics.log"), "rrn-2");
             var lines = analytics.Split('\n', StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(2, lines.Length);
+            Assert.Equal(4, lines.Length);
             Assert.All(lines.Append(errors), l => Assert.Contains("\"client_id\":\"client-6\"", l));
             Assert.Contains("\"event_name\":\"app_start\"", lines[0]);
             Assert.Contains("\"event_name\":\"purchase\"", lines[1]);
             Assert.Matches("\"bank_transaction\":\\{[^}]*\"rrn\":\"rrn-1\"[^}]*\"amount\":1250", lines[1]);
+            Assert.Contains("\"event_name\":\"refund\"", lines[2]);
+            Assert.Matches("\"bank_transaction\":\\{[^}]*\"rrn\":\"rrn-2\"[^}]*\"amount\":300", lines[3]);
             var error = Assert.Single(errors.Split('\n', StringSplitOptions.RemoveEmptyEntries));
             Assert.Contains("\"event_name\":\"devices\"", error);
             Assert.Contains("\"event_message\":\"Devices lost 2\"", error);
@@ -160,6 +165,31 @@ public class LoggingTests
         finally
         {
             refuse.Stop();
+            SerilogLoggingServiceSink.SetClientID(string.Empty);
+        }
+    }
+
+    [Fact]
+    public async Task Events_BeyondTheQueueLimitWhileTheServiceIsDown_DropTheOldest()
+    {
+        using var stub = new ServiceStubProcess();
+        var dir = Directory.CreateTempSubdirectory("logs").FullName;
+        int port = stub.Port;
+        stub.Stop();
+        try
+        {
+            LoadConfig(dir, "client-6c");
+            using var logger = Logs.loggerConfiguration(Path.Combine(dir, "server_.log"), 31, null, stub.Url).CreateLogger();
+            for (int i = 0; i < 1005; i++)
+                logger.Error("{EventType} lost {Count}", AnalyticEvents.Devices, i);
+            stub.Start(port);
+
+            // Sent in queue order: once the newest is in, at most one failed send waits behind it.
+            var errors = await WaitFor(Path.Combine(stub.Logs, "errors.log"), "Devices lost 1004\"");
+            Assert.InRange(errors.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length, 1000, 1001);
+        }
+        finally
+        {
             SerilogLoggingServiceSink.SetClientID(string.Empty);
         }
     }

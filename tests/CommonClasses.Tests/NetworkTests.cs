@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CommonClasses.Devices.Helpers;
+using CommonClasses.Devices.Transport.ConnectProperties.POS;
 using CommonClasses.Devices.Search.POS;
 using CommonClasses.SearchingTerminals;
 using Xunit;
@@ -15,7 +16,8 @@ namespace CommonClasses.Tests;
 
 /// <summary>
 /// Network terminal search, the configured-terminal list and MAC checks against the hosts that
-/// tests/run.sh makes (ccscan 10.231.0.1/28; cct1 .2 and cct2 .3 echo on port 2000; cct3 .4 silent).
+/// tests/run.sh makes (ccscan 10.231.0.1/28; cct1 .2 and cct2 .3 echo on port 2000; cct3 .4 silent;
+/// cct4 .252, at host offset 252 through a host route, echoes on port 2001).
 /// Scans and pings walk every up interface, so they run only inside ccscan (CC_TEST_NETNS=1).
 /// </summary>
 [Collection("ServerContext")]
@@ -85,7 +87,23 @@ public sealed class NetworkTests : IDisposable
     {
         if (!NetNs) return;
         var live = await new Search().ScanAddressesAsync(0, CancellationToken.None);
-        Assert.Equal(new[] { "10.231.0.2", "10.231.0.3", "10.231.0.4" }, live.Select(a => a.ToString()).OrderBy(a => a));
+        Assert.Equal(new[] { "10.231.0.2", "10.231.0.252", "10.231.0.3", "10.231.0.4" }, live.Select(a => a.ToString()).OrderBy(a => a));
+    }
+
+    [Fact]
+    public void Start_FindsATerminalOnAnyHostOffset()
+    {
+        if (!NetNs) return;
+        // Ten slices must reach offset 254; three reach 255, which is no host.
+        foreach (var (threads, port, host) in new[] { (10, 2001, "10.231.0.252"), (3, 2000, "10.231.0.2") })
+        {
+            var search = new Search(threads);
+            search.Start(port);
+            // Every slice gives its slot back when it ends.
+            for (int i = 0; i < threads; i++)
+                Assert.True(search.semaphore.WaitOne(TimeSpan.FromSeconds(60)));
+            Assert.Equal(host, (search.connectProperties as TCPConnectPropertiesPOS)?.Host);
+        }
     }
 
     [Fact]

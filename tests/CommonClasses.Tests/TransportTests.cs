@@ -118,6 +118,12 @@ public class TransportTests
             Assert.True(manager.GetParameter("BaudRate", out var baudRate));
             Assert.Equal(19200, baudRate);
             Assert.True(manager.Close());
+
+            // A slice of a larger buffer goes out alone.
+            using var transport = new RS232Transport("COM" + pair.Port, 9600, 1000, null);
+            Assert.True(transport.Open());
+            transport.Write(Encoding.ASCII.GetBytes("--abc--"), 2, 3);
+            Assert.Equal("abc", Encoding.ASCII.GetString(ReadExactly(pair.B, 3)));
         }
         finally
         {

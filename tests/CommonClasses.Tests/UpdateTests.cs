@@ -92,6 +92,21 @@ public class UpdateTests
     }
 
     [Fact]
+    public async Task WithTheServiceDown_LoadingStopsAndRunUpdateTakesTheLoadedVersion()
+    {
+        using var stub = new ServiceStubProcess();
+        var update = Lay(stub);
+        stub.Stop();
+
+        await update.StartLoadUpdate(CancellationToken.None);
+        Assert.True(update.UpdateLoadError);
+
+        File.WriteAllText(Path.Combine(update.PathUpdate, "update.ver"), "1.1.0");
+        update.RunUpdate();
+        Assert.Contains(Path.Combine(update.PathUpdate, "1.1.0"), File.ReadAllText(Path.Combine(update.PathUpdate, "update.bat")));
+    }
+
+    [Fact]
     public void FileOutsideUpdateFolderIsRefused()
     {
         using var stub = new ServiceStubProcess();

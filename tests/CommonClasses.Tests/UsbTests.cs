@@ -90,13 +90,14 @@ public class UsbTests : IDisposable
     }
 
     [Fact]
-    public void GetCOMUSBDevices_SplitsTheFirstCOMDeviceWithHardwareId()
+    public void GetCOMUSBDevices_SplitsEveryCOMDeviceWithHardwareId()
     {
         WriteStatusDevices();
 
-        var device = Assert.Single(USBDevices.GetCOMUSBDevices());
+        var devices = USBDevices.GetCOMUSBDevices();
 
-        Assert.Equal(("VID_AAAA", "PID_0001", "COM9"), (device.VendorId, device.DeviceId, device.Port));
+        Assert.Equal(new[] { ("VID_AAAA", "PID_0001", "COM9"), ("VID_1234", "PID_5678", "COM3"), ("VID_1234", "PID_5678", "COM4"),
+            ("VID_1234", "PID_5678", "COM5"), ("VID_1234", "PID_5678", "COM6") }, devices.Select(d => (d.VendorId, d.DeviceId, d.Port)));
     }
 
     private sealed class Reports(Action<int> onReport = null) : List<int>, IProgress<int>

@@ -141,7 +141,7 @@ namespace AltaBex.DeviceParams
             btnSearch.ButtonContentOnLoading = (string)App._loc["Search", btnSearch.ButtonContent];
 
             ChangeElementContent(btnTestConnect, "TestConnect"); 
-            btnTestConnect.ButtonContentOnLoading = (string)App._loc["Connect", btnSearch.ButtonContent];
+            btnTestConnect.ButtonContentOnLoading = (string)App._loc["Connect", btnTestConnect.ButtonContent];
 
             this.ConfigName.Tag = App._loc["ConfigName", (string)this.ConfigName.Tag];
             this.CodeRegistation.Tag = App._loc["CodeRegistation", (string)this.CodeRegistation.Tag];
@@ -585,7 +585,10 @@ namespace AltaBex.DeviceParams
                         viewModel.SelectedPortRS232 = viewModel.listRS232.Where(x => x.value.Equals(_rs232?.Port ?? 1)).FirstOrDefault();
                     }
 
-                    success = viewModel.TestConnect(out resultOperation);
+                    await Task.Run(() =>
+                    {
+                        success = viewModel.TestConnect(out resultOperation);
+                    });
                 }
 
                 // The window may have been closed while the search was awaited. The result dialog
@@ -706,7 +709,7 @@ namespace AltaBex.DeviceParams
                     SetElementsAvailability(disabledElements, true);
                     // Re-enabling the shared list turns btnSearch back on, so the rule that search
                     // is unavailable for BluetoothSPP is applied again here.
-                    var _type = (ConnectType)viewModel.SelectedTypeConnect.value;
+                    var _type = viewModel.SelectedTypeConnect == null ? ConnectType.USB : (ConnectType)viewModel.SelectedTypeConnect?.value;
                     btnSearch.IsEnabled = _type != ConnectType.BluetoothSPP;
                 }
 

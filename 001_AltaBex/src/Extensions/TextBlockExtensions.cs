@@ -109,6 +109,11 @@ namespace AltaBex.Extensions
 
                     newInlines.Add(hyperlink);
                 }
+                else
+                {
+                    // Line breaks, spans and other inlines are kept as they are.
+                    newInlines.Add(inline);
+                }
             }
 
             // Inlines are rebuilt only after the loop, because the collection cannot change while

@@ -112,6 +112,8 @@ namespace AltaBex.ServerEvents
                             // Управляем ограничением
                             if (_logMessages.Count > maxCount)
                             {
+                                // The oldest message leaves the filtered list too.
+                                FilteredLogMessages.Remove(_logMessages[0]);
                                 _logMessages.RemoveAt(0);
                             }
 

@@ -1,7 +1,11 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Serilog.Core;
 using Serilog.Events;
+using Serilog.Formatting.Json;
 using System;
+using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -145,9 +149,21 @@ namespace CommonClasses.Analitics
             string eventData = null; 
             if (logEvent.Properties.TryGetValue("EventData", out var eventDataProperty))
             {
-                // Assumes EventData is a scalar; a structured value makes this cast throw inside
-                // Emit.
-                eventData = ((ScalarValue)(eventDataProperty)).Value.ToString();
+                // A scalar gives its text; a structured value (logged with @) gives its JSON,
+                // without null members, as the serialized payloads come.
+                if (eventDataProperty is ScalarValue scalar)
+                {
+                    eventData = scalar.Value?.ToString();
+                }
+                else
+                {
+                    var json = new StringWriter();
+                    new JsonValueFormatter().Format(eventDataProperty, json);
+                    var token = (JContainer)JToken.Parse(json.ToString());
+                    foreach (var empty in token.Descendants().OfType<JProperty>().Where(p => p.Value.Type == JTokenType.Null).ToList())
+                        empty.Remove();
+                    eventData = token.ToString(Formatting.None);
+                }
             }            
 
             Object objectDTO = null;
@@ -166,7 +182,9 @@ namespace CommonClasses.Analitics
                         case AnalyticEvents.Refund:                            
                             objectDTO = new LoggingAnaliticsDTO(_clientId)
                             {                                
-                                bank_transaction = JsonConvert.DeserializeObject<BankTransactionDTO>(eventData),
+                                bank_transaction = string.IsNullOrWhiteSpace(eventData)
+                                    ? null
+                                    : JsonConvert.DeserializeObject<BankTransactionDTO>(eventData),
                             };
                             break;
 
@@ -231,7 +249,13 @@ namespace CommonClasses.Analitics
             // Milliseconds times 1000 gives microseconds, e.g. 1,700,000,000,000 ms becomes
             // 1,700,000,000,000,000.
             loggingBaseDTO.event_date = logEvent.Timestamp.ToUnixTimeMilliseconds() * 1000;
-            
+
+            if (_queue.Count >= _maxMessages) // Переполнение
+            {
+                _queue.TryDequeue(out var ob);
+                TryLimiterRelease();
+            }
+
             AddMessage(objectDTO);
         }
 
@@ -248,7 +272,7 @@ namespace CommonClasses.Analitics
             analiticsDTO.client_info.PrepareData(this._loggingClientInfo);
 
             // Overflow: at 1000 queued items the oldest is dropped to make room, so the queue
-            // stays near the limit. The log-event Emit has no such check.
+            // stays near the limit, as in the log-event Emit.
             if (_queue.Count >= _maxMessages) // Переполнение
             {
                 _queue.TryDequeue(out var ob);

@@ -67,11 +67,11 @@ namespace CommonClasses.ClassesExtension
             var excludedDirectories = new List<string> { "logs", "update", "backup" };
 
             var pathToFiles = directoryInfo.GetFiles("*", SearchOption.AllDirectories);
-            // The exclusion is a substring match on the relative folder, so a folder such as
-            // "mylogs" or "backups" is skipped too.
+            // The exclusion matches whole folder names on the relative path, so a folder such as
+            // "mylogs" or "backups" is kept.
             var filtered = pathToFiles.Where(file =>
                 !excludedDirectories.Any(excludedDir =>
-                file.DirectoryName.Replace(rootDirectory, "").ToLower().Contains(excludedDir.ToLower()))
+                file.DirectoryName.Replace(rootDirectory, "").ToLower().Split(Path.DirectorySeparatorChar).Contains(excludedDir.ToLower()))
             );
 
             var files = filtered.Select(file => GetRelativeFileData(rootDirectory, file.FullName)).ToArray();
@@ -113,7 +113,7 @@ namespace CommonClasses.ClassesExtension
             var destinationInfo = new DirectoryInfo(pathToCompare);
             var destFiles = destinationInfo.GetFiles("*", SearchOption.AllDirectories);
 
-            var filteredDestFiles = destFiles.Where(file => !excludedDirectories.Any(excludedDir => file.DirectoryName.Replace(pathToCompare, "").ToLower().Contains(excludedDir.ToLower())));
+            var filteredDestFiles = destFiles.Where(file => !excludedDirectories.Any(excludedDir => file.DirectoryName.Replace(pathToCompare, "").ToLower().Split(Path.DirectorySeparatorChar).Contains(excludedDir.ToLower())));
 
             var destFileData = filteredDestFiles.Select(file => GetRelativeFileData(pathToCompare, file.FullName));
 

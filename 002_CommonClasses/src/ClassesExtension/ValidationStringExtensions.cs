@@ -19,9 +19,9 @@ namespace CommonClasses.ClassesExtension
             var resultValidation = new ValidationRequestData { success = true };
 
             TEnum enumResult = default(TEnum);
-            // Enum.TryParse also accepts any numeric text, even numbers with no defined member,
-            // and matches case-sensitively.
-            if (Enum.TryParse<TEnum>(value, out enumResult))
+            // Enum.TryParse also accepts numeric text, so a number must name a defined member;
+            // names match case-sensitively.
+            if (Enum.TryParse<TEnum>(value, out enumResult) && Enum.IsDefined(typeof(TEnum), enumResult))
                 resultValidation.result = enumResult;
             else
                 resultValidation = new ValidationRequestData { success = false, code = TerminalStatuses.ArgumentError.Code(), error = TerminalStatuses.ArgumentError.Description(lang) + " > Cannot convert '" + value + "' to enum '" + typeof(TEnum).Name + "'", description = TerminalStatuses.ArgumentError.DescriptionAdditional(lang), result = default(TEnum) };

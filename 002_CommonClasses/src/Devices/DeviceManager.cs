@@ -131,9 +131,10 @@ namespace CommonClasses.Devices
 
             try
             {
-                // Convert.ChangeType needs value to be IConvertible, so enum and nullable
-                // properties fail here and the failure is recorded.
-                propertyInfo.SetValue(transportObject, Convert.ChangeType(value, propertyInfo.PropertyType));
+                // Convert.ChangeType needs value to be IConvertible; an enum property takes a name
+                // or number, and a nullable one its underlying type.
+                var type = Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
+                propertyInfo.SetValue(transportObject, type.IsEnum ? Enum.Parse(type, value.ToString()) : Convert.ChangeType(value, type));
                 return true;
             }
             catch (Exception ex)

@@ -98,9 +98,9 @@ namespace CommonClasses.SearchingTerminals
             }
 
             _mainSearch = search ?? throw new ArgumentNullException(nameof(search));
-            // Integer division: with 10 threads this is 25, so slices start at offsets 1, 26, 51
-            // and so on up to 226 from the network address.
-            int addressesPerCheck = 255 / _mainSearch.numThreads;
+            // Rounded up so the slices reach offset 254: with 10 threads this is 26, so slices
+            // start at offsets 1, 27, 53 and so on up to 235 from the network address.
+            int addressesPerCheck = (254 + _mainSearch.numThreads - 1) / _mainSearch.numThreads;
 
             // Проходим по всем адресам интерфейса
             foreach (var unicastAddress in networkInterface.GetIPProperties().UnicastAddresses)
@@ -118,6 +118,12 @@ namespace CommonClasses.SearchingTerminals
                         // at most numThreads work items run at once.
                         _mainSearch.semaphore.WaitOne();
                         IPAddress startAddress = IncrementIpAddress(networkAddress, i * addressesPerCheck + 1);
+                        if (startAddress == null)
+                        {
+                            // The slice would start past the last host address.
+                            _mainSearch.semaphore.Release();
+                            break;
+                        }
 
                         CheckDevicesParams checkDevicesParams = new CheckDevicesParams(startAddress, addressesPerCheck, port, ipAddress);
                         Log.Debug("Start check open port with ip " + startAddress.ToString() + ", addresses/thread " + addressesPerCheck);
@@ -186,8 +192,8 @@ namespace CommonClasses.SearchingTerminals
             }
 
             // Blocks are awaited one at a time, so at most addressesPerBlock probes are in flight;
-            // with 10 threads that is 25.
-            int addressesPerBlock = 255 / search.numThreads;
+            // with 10 threads that is 26, rounded up so the blocks reach offset 254.
+            int addressesPerBlock = (254 + search.numThreads - 1) / search.numThreads;
 
             // Get IP addresses and subnet mask of the network interface
             var ipProperties = networkInterface.GetIPProperties();
@@ -212,7 +218,7 @@ namespace CommonClasses.SearchingTerminals
                         // Scan each address within the current block
                         for (int i = 0; i < addressesPerBlock; i++)
                         {
-                            // This is null when the last octet comes out as 0 or 255.
+                            // This is null when the last octet would come out as 0, 255 or past it.
                             IPAddress targetIpAddress = IncrementIpAddress(networkAddress, startAddress + i);
 
                             // Skip empty and own addresses, gateway, DNS
@@ -427,11 +433,9 @@ namespace CommonClasses.SearchingTerminals
             for (int i = 0; i < checkDevicesParams.AddressesPerCheck; i++)
             {
                 IPAddress targetIpAddress = IncrementIpAddress(checkDevicesParams.StartAddress, i);
-                string targetIpAddressString = targetIpAddress.ToString();
 
-                // Пропуск широковещательных адресов и адресов локальной сети
-                if (targetIpAddressString.Contains(".0.") || targetIpAddressString.Contains("255") ||
-                    Equals(targetIpAddress, checkDevicesParams.LocalAddress))
+                // Пропуск широковещательных адресов (null) и адресов локальной сети
+                if (targetIpAddress == null || Equals(targetIpAddress, checkDevicesParams.LocalAddress))
                 {
                     continue;
                 }
@@ -558,12 +562,14 @@ namespace CommonClasses.SearchingTerminals
         {
             var ipBytes = ipAddress.GetAddressBytes();
 
-            ipBytes[ipBytes.Length - 1] += (byte)value;
+            int last = ipBytes[ipBytes.Length - 1] + value;
 
-            if (ipBytes[ipBytes.Length - 1] == 0 || ipBytes[ipBytes.Length - 1] == 255)
+            if (last <= 0 || last >= 255)
             {
-                return null; // Skip network (0) and broadcast (255) addresses
+                return null; // Skip network (0) and broadcast (255) addresses, and any past them
             }
+
+            ipBytes[ipBytes.Length - 1] = (byte)last;
 
             return new IPAddress(ipBytes);
         }
@@ -659,7 +665,7 @@ namespace CommonClasses.SearchingTerminals
         }
         public Search(int numThreads)
         {
-            // 0 becomes 1 so that 255 / numThreads in Network never divides by zero. A negative
+            // 0 becomes 1 so that the slice sizes in Network never divide by zero. A negative
             // value makes the Semaphore constructor throw.
             _numThreads = numThreads == 0 ? 1 : numThreads;
 

@@ -159,10 +159,11 @@ namespace CommonClasses.TerminalModels
 
         public static DeviceModel[] GetDeviceModels(DeviceType deviceType, PaymentMode paymentMode)
         {
+            var bankDevices = GetBankDevices(deviceType);
             return
             Enum.GetValues(typeof(DeviceModel))
                 .Cast<DeviceModel>()
-                .Where(e => IsPaymentMode(e, paymentMode))
+                .Where(e => IsPaymentMode(e, paymentMode) && bankDevices.Any(d => d.Value == e))
                 .ToArray();
         }
 
@@ -343,6 +344,15 @@ namespace CommonClasses.TerminalModels
                             DefaultTCPPort = 0,
                             SupportCOMConnection = true,
                             SupportTCPConnection = true
+                        };
+                    }
+
+                case ProtocolType.QRPay:
+                    {
+                        return new POSProtocolSchema()
+                        {
+                            Protocol = protocolType,
+                            Description = GetDescription(protocolType)
                         };
                     }
 

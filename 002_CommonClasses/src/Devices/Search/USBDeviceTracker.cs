@@ -61,15 +61,21 @@ namespace CommonClasses.Devices.Search
                     }
                     finally
                     {
-                        // The watcher is stopped on every exit path so that no more events arrive
-                        // after the method returns.
+                        // The watcher is stopped and released on every exit path so that no more
+                        // events arrive after the method returns.
                         watcher.Stop();
+                        watcher.Dispose();
                     }
                 }).Wait();
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Error: " + ex.Message);
+            }
+            finally
+            {
+                cancellationToken.Dispose();
+                _cts.Dispose();
             }
 
             return connectedDevices;
@@ -112,6 +118,7 @@ namespace CommonClasses.Devices.Search
                     finally
                     {
                         watcher.Stop();
+                        watcher.Dispose();
                     }
                 }).Wait();
             }
@@ -145,11 +152,15 @@ namespace CommonClasses.Devices.Search
                     {
                         connectedDevices.Add(device);
                         initialDevices.Add(device); // Обновляем начальный список
-                        // Cancelling _cts releases the wait in StartTracking, so the first new
-                        // device ends tracking.
-                        _cts.Cancel();
-                        watcher.Stop();
                     }
+                }
+
+                // Cancelling _cts releases the wait in StartTracking, so the first event that
+                // brings new devices ends tracking, once all of them are in the list.
+                if (connectedDevices.Count > 0)
+                {
+                    _cts.Cancel();
+                    watcher.Stop();
                 }
             }
             catch (Exception ex)

@@ -82,11 +82,10 @@ namespace CommonClasses.Devices.Search
             {
                 // WMI LIKE with '%(COM%' keeps only entities whose name shows an assigned COM
                 // port.
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%(COM%'");
-
-                var collection = searcher.Get();
-
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%(COM%'"))
+                using (var collection = searcher.Get())
                 foreach (ManagementObject queryObj in collection)
+                using (queryObj)
                 {
                     object property = queryObj.GetPropertyValue("HardwareID");
 
@@ -125,9 +124,6 @@ namespace CommonClasses.Devices.Search
                                 };
 
                                 list.Add(ddu);
-                                // This break ends the scan after the first device that has a
-                                // HardwareID, so the list holds at most one entry.
-                                break;
                             }
                             catch (Exception e)
                             {

@@ -97,7 +97,7 @@ namespace CommonClasses.Devices.Transport
 
         /// <summary>
         /// This overload does not subscribe to pin or error events and is the only one that stores
-        /// the port name and baud rate; the others leave GetConnectionPath returning "".
+        /// the baud rate.
         /// </summary>
         public RS232Transport(string portName, int baudrate = 115200, int ReadTimeout = 120000, ILogger parentLogger = null)
         {
@@ -115,6 +115,7 @@ namespace CommonClasses.Devices.Transport
 
         public RS232Transport(string serialPort, int baudrate = 115200, int ReadTimeout = 120000, bool DtrEnable = false, bool RtsEnable = false, ILogger parentLogger = null)
         {
+            _portName = serialPort;
             logger = parentLogger;
 
             client = new SerialPort(serialPort, baudrate, Parity.None, 8, StopBits.One)
@@ -131,6 +132,7 @@ namespace CommonClasses.Devices.Transport
 
         public RS232Transport(string serialPort, int baudrate = 115200, Parity parity = Parity.None, int ReadTimeout = 120000, bool DtrEnable = false, bool RtsEnable = false, ILogger parentLogger = null)
         {
+            _portName = serialPort;
             logger = parentLogger;
 
             client = new SerialPort(serialPort, baudrate, parity, 8, StopBits.One)
@@ -253,9 +255,9 @@ namespace CommonClasses.Devices.Transport
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            // A negative offset becomes 0 and a count of 0 or less means the whole buffer; the
-            // call blocks until ReadTimeout when no data arrives.
-            return client.Read(buffer, offset >= 0 ? offset : 0, count > 0 ? count : buffer.Length);
+            // A negative offset becomes 0 and a count of 0 or less means the rest of the buffer
+            // from offset; the call blocks until ReadTimeout when no data arrives.
+            return client.Read(buffer, offset >= 0 ? offset : 0, count > 0 ? count : buffer.Length - (offset >= 0 ? offset : 0));
         }
 
         MemoryStream memoryStream = new MemoryStream();
@@ -371,9 +373,9 @@ namespace CommonClasses.Devices.Transport
         {
             try
             {
-                // The offset and count arguments are ignored and the whole buffer is always sent.
+                // Only count bytes from offset are sent.
                 memoryStream.SetLength(0);
-                memoryStream.Write(buffer, 0, buffer.Length);
+                memoryStream.Write(buffer, offset, count);
 
                 client.Write(memoryStream.ToArray(), 0, (int)memoryStream.Length);
             }

@@ -84,8 +84,10 @@ namespace CommonClasses.Drivers.POSDevice
             Statuses driverStatus = Statuses.Unknown;
             
             using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity"))
+            using (var collection = searcher.Get())
             {
-                foreach (ManagementObject device in searcher.Get())
+                foreach (ManagementObject device in collection)
+                using (device)
                 {
                     var name = device.GetPropertyValue("Name") as string;
                     var pnpID = device["PNPDeviceID"] as string;

@@ -50,11 +50,10 @@ namespace CommonClasses.Devices.Search.POS
                 // address is excluded.
                 string[] checkedAddresses = GetTerminalsTypeConnect(type);
 
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(string.Format("SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%(COM%'"));
-
-                var collection = searcher.Get();
-
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(string.Format("SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%(COM%'")))
+                using (var collection = searcher.Get())
                 foreach (ManagementObject queryObj in collection)
+                using (queryObj)
                 {
                     string name = queryObj.GetPropertyValue("Name") as string;
                     string description = queryObj.GetPropertyValue("Description") as string;
