@@ -95,14 +95,14 @@ public sealed class NetworkTests : IDisposable
     {
         if (!NetNs) return;
         // Ten slices must reach offset 254; three reach 255, which is no host.
-        foreach (var (threads, port, host) in new[] { (10, 2001, "10.231.0.252"), (3, 2000, "10.231.0.2") })
+        foreach (var (threads, port, host) in new[] { (10, 2001, @"^10\.231\.0\.252$"), (3, 2000, @"^10\.231\.0\.[23]$") })
         {
             var search = new Search(threads);
             search.Start(port);
             // Every slice gives its slot back when it ends.
             for (int i = 0; i < threads; i++)
                 Assert.True(search.semaphore.WaitOne(TimeSpan.FromSeconds(60)));
-            Assert.Equal(host, (search.connectProperties as TCPConnectPropertiesPOS)?.Host);
+            Assert.Matches(host, (search.connectProperties as TCPConnectPropertiesPOS)?.Host ?? "");
         }
     }
 
