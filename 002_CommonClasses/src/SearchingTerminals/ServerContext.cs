@@ -66,9 +66,9 @@ namespace CommonClasses.SearchingTerminals
 
         private static Search _mainSearch;
         /// <summary>
-        /// Stops after the first interface that leaves found set. Work items run on the thread
-        /// pool, so this check sees only hits already reported when that interface's slices have
-        /// been queued.
+        /// Stops after the first interface that leaves found set. Slices run on threads of their
+        /// own, so this check sees only hits already reported when that interface's slices have
+        /// been started.
         /// </summary>
         public static void Start(this Search search, int port)
         {
@@ -86,8 +86,8 @@ namespace CommonClasses.SearchingTerminals
         }
 
         /// <summary>
-        /// Splits each IPv4 subnet into numThreads slices and queues one CheckOpenPort work item
-        /// per slice. It returns once they are queued, not when they finish.
+        /// Splits each IPv4 subnet into numThreads slices and starts one CheckOpenPort thread
+        /// per slice. It returns once they are started, not when they finish.
         /// </summary>
         public static void Start(this Search search, NetworkInterface networkInterface, int port)
         {
@@ -127,7 +127,9 @@ namespace CommonClasses.SearchingTerminals
 
                         CheckDevicesParams checkDevicesParams = new CheckDevicesParams(startAddress, addressesPerCheck, port, ipAddress);
                         Log.Debug("Start check open port with ip " + startAddress.ToString() + ", addresses/thread " + addressesPerCheck);
-                        ThreadPool.QueueUserWorkItem(new WaitCallback(CheckOpenPort), checkDevicesParams);
+                        // A thread of its own, as for the probes of ScanAddressesAsync: a slice blocks on
+                        // each connect, whose completion comes through the thread pool on Linux.
+                        new Thread(CheckOpenPort) { IsBackground = true }.Start(checkDevicesParams);
                     }
                 }
             }
@@ -422,7 +424,7 @@ namespace CommonClasses.SearchingTerminals
         }
 
         /// <summary>
-        /// Thread-pool body queued by Start that scans one slice. It gives back the semaphore slot
+        /// Thread body started by Start that scans one slice. It gives back the semaphore slot
         /// taken by Start once: on a hit before returning, otherwise after the loop.
         /// </summary>
         private static void CheckOpenPort(object state)
