@@ -93,8 +93,18 @@ namespace CommonClasses.Analitics
             return result;
         }
 
+        /// <summary>
+        /// Overflow: at 1000 queued items the oldest is dropped to make room, so the queue stays
+        /// near the limit for both Emits.
+        /// </summary>
         private void AddMessage(Object analiticsDTO)
         {
+            if (_queue.Count >= _maxMessages) // Переполнение
+            {
+                _queue.TryDequeue(out var ob);
+                TryLimiterRelease();
+            }
+
             try
             {
                 _queue.Enqueue(analiticsDTO);
@@ -249,13 +259,7 @@ namespace CommonClasses.Analitics
             // Milliseconds times 1000 gives microseconds, e.g. 1,700,000,000,000 ms becomes
             // 1,700,000,000,000,000.
             loggingBaseDTO.event_date = logEvent.Timestamp.ToUnixTimeMilliseconds() * 1000;
-
-            if (_queue.Count >= _maxMessages) // Переполнение
-            {
-                _queue.TryDequeue(out var ob);
-                TryLimiterRelease();
-            }
-
+            
             AddMessage(objectDTO);
         }
 
@@ -270,14 +274,6 @@ namespace CommonClasses.Analitics
                 analiticsDTO.client_info = new ClientInfoDTO();
 
             analiticsDTO.client_info.PrepareData(this._loggingClientInfo);
-
-            // Overflow: at 1000 queued items the oldest is dropped to make room, so the queue
-            // stays near the limit, as in the log-event Emit.
-            if (_queue.Count >= _maxMessages) // Переполнение
-            {
-                _queue.TryDequeue(out var ob);
-                TryLimiterRelease();
-            }
 
             AddMessage(analiticsDTO);
         }
