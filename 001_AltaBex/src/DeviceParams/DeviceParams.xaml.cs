@@ -62,10 +62,7 @@ namespace AltaBex.DeviceParams
         {
             this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             InitializeComponent();
-            viewModel = new DeviceParamsViewModel(deviceDTO)
-            {
-                tab_ConnectParams = tab_ConnectParams
-            };
+            viewModel = new DeviceParamsViewModel(deviceDTO);
             viewModel.PropertyChanged += ViewModel_PropertyChanged;
             viewModel.tab_ConnectParams = tab_ConnectParams;
             viewModel.Initializing();
@@ -128,8 +125,8 @@ namespace AltaBex.DeviceParams
         {
             // A config with no Id is new and gets the "add" title. Otherwise the "edit" title is
             // used. The XAML title is the fallback text.
-            string instr = (viewModel.deviceConfig == null || string.IsNullOrWhiteSpace(viewModel.deviceConfig.Id)) ? "FormDeviceParams" : "FormDeviceParamsEdit";
-            this.Title = $"{App._loc[instr, this.Title]}";
+            string titleKey = (viewModel.deviceConfig == null || string.IsNullOrWhiteSpace(viewModel.deviceConfig.Id)) ? "FormDeviceParams" : "FormDeviceParamsEdit";
+            this.Title = (string)App._loc[titleKey, this.Title];
 
             ChangeElementContent(btn_Instruction, "Instruction");
             ChangeElementContent(btn_Support, "Support");
@@ -340,8 +337,8 @@ namespace AltaBex.DeviceParams
 
             ApplySearchButtonIsEnabled();
 
-            var loc = _type == ConnectType.TCP ? "IPSearch" : "PortSearch";
-            btnSearch.ButtonContent = App._loc[loc, btnSearch.ButtonContent];
+            var searchKey = _type == ConnectType.TCP ? "IPSearch" : "PortSearch";
+            btnSearch.ButtonContent = App._loc[searchKey, btnSearch.ButtonContent];
         }
 
         private void ApplySearchButtonIsEnabled()
@@ -470,7 +467,7 @@ namespace AltaBex.DeviceParams
                 SetElementsAvailability(disabledElements, false);
 
                 bool success = false;
-                TerminalStatuses status = 0;
+                TerminalStatuses status = TerminalStatuses.Success;
 
                 string resultOperation = string.Empty;
                 object devices = null;
@@ -501,7 +498,7 @@ namespace AltaBex.DeviceParams
                     var type = deviceData?.DeviceDescription ?? "Unknown";
                     var comPort = deviceData?.Port ?? "None";
 
-                    string message = String.Format($"{App._loc["msgSearchDriverNotInstalledInstalling", "Found terminal {0} on com port {1}.\nNeed to install driver."]}", type, comPort);
+                    string message = String.Format((string)App._loc["msgSearchDriverNotInstalledInstalling", "Found terminal {0} on com port {1}.\nNeed to install driver."], type, comPort);
                     // RS232 ports are matched by their description text, such as "COM3", not by
                     // number. If no entry matches, FirstOrDefault leaves the selection null.
                     viewModel.SelectedPortRS232 = viewModel.listRS232.Where(x => x.description.Equals(deviceData?.Port ?? "COM1")).FirstOrDefault();
@@ -549,7 +546,7 @@ namespace AltaBex.DeviceParams
                         // When the user declines, resultOperation is replaced with a hint naming
                         // the terminal, and success stays false, so the error dialog below shows
                         // it.
-                        resultOperation = String.Format($"{App._loc["msgSearchDriverNotInstalledCanceled", "The device driver is missing.\nInstall the driver for terminal {0}."]}", type);
+                        resultOperation = String.Format((string)App._loc["msgSearchDriverNotInstalledCanceled", "The device driver is missing.\nInstall the driver for terminal {0}."], type);
                     }
                 }
 

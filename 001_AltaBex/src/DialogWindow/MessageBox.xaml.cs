@@ -34,62 +34,62 @@ public partial class MessageBox : Window
     private MessageButtons GetMessageButtons(MessageBoxButtons buttons, string[] buttonLabels, DialogResult? defaultButtonType)
     {
         // Only the first button of the requested type is marked as default.
-        MessageButtons transResult = GetMessageButtons(buttons, buttonLabels);
+        MessageButtons result = GetMessageButtons(buttons, buttonLabels);
 
         if(defaultButtonType != null)
         {
-            ButtonData? transResultDefaultButton = transResult.buttons
+            ButtonData? defaultButton = result.buttons
                 .FirstOrDefault(x => x.Type == defaultButtonType);
-            if (transResultDefaultButton != null)
-                transResultDefaultButton.IsDefault = true;
+            if (defaultButton != null)
+                defaultButton.IsDefault = true;
         }
-        return transResult;
+        return result;
     }
 
     private MessageButtons GetMessageButtons(MessageBoxButtons buttons, string[] buttonLabels)
     {
-        MessageButtons transResult = new MessageButtons();
+        MessageButtons result = new MessageButtons();
         switch (buttons)
         {
             case MessageBoxButtons.OK:
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.OK, 
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.OK, 
                     buttonLabels.GetValueOrDefault(0)));
-                return transResult;
+                return result;
             case MessageBoxButtons.OKCancel:
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.OK,
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.OK,
                     buttonLabels.GetValueOrDefault(0)));
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Cancel,
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Cancel,
                     buttonLabels.GetValueOrDefault(1)));
-                return transResult;
+                return result;
             case MessageBoxButtons.AbortRetryIgnore:
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Abort,
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Abort,
                     buttonLabels.GetValueOrDefault(0)));
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Retry,
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Retry,
                     buttonLabels.GetValueOrDefault(1)));
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Ignore,
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Ignore,
                     buttonLabels.GetValueOrDefault(2)));
-                return transResult;
+                return result;
             case MessageBoxButtons.YesNoCancel:
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Yes, 
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Yes, 
                     buttonLabels.GetValueOrDefault(0)));
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.No,
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.No,
                     buttonLabels.GetValueOrDefault(1)));
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Cancel,
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Cancel,
                     buttonLabels.GetValueOrDefault(2)));
-                return transResult;
+                return result;
             case MessageBoxButtons.YesNo:
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Yes, 
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Yes, 
                     buttonLabels.GetValueOrDefault(0)));
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.No, 
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.No, 
                     buttonLabels.GetValueOrDefault(1)));
-                return transResult;
+                return result;
             
             case MessageBoxButtons.RetryCancel:
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Retry, 
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Retry, 
                     buttonLabels.GetValueOrDefault(0)));
-                transResult.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Cancel, 
+                result.buttons.Add(new ButtonData(System.Windows.Forms.DialogResult.Cancel, 
                     buttonLabels.GetValueOrDefault(1)));                
-                return transResult;
+                return result;
                 
             default:
                 // Any value outside these six sets throws.
@@ -218,10 +218,10 @@ public partial class MessageBox : Window
 
     public static MessageBox CreateAdapted(string text, string title, MessageBoxButtons buttons, string[] buttonLabels, System.Windows.Controls.Image image, DialogResult? defaultButton = null, Dictionary<DialogResult, Action> dialogActions = null)
     {
-        string? errorTextWithSettings;
+        string? settingsString;
         // A leading "[...]" block holds settings and is removed before the text is shown.
-        text = PullSettingsString(text, out errorTextWithSettings);
-        var messageBoxSettings = ParseMessageBoxSettings(errorTextWithSettings);
+        text = PullSettingsString(text, out settingsString);
+        var messageBoxSettings = ParseMessageBoxSettings(settingsString);
 
         var dialog = CreateMessageBoxWithHeader(text, title, buttons, buttonLabels, image, defaultButton);
 

@@ -15,9 +15,9 @@ namespace AltaBex.Extensions
 
         public static bool? ShowDialogAbove(
             this IDimControl dimControl,
-            System.Windows.Window messageBox)
+            System.Windows.Window window)
         {
-            return ShowDialog(dimControl, () => messageBox.ShowDialog());
+            return ShowDialog(dimControl, () => window.ShowDialog());
         }
 
         private static bool? ShowDialog(IDimControl dimControl, Func<bool?> showDialogMethod)

@@ -37,10 +37,10 @@ namespace AltaBex.Localization
 		{
 			get
 			{
-				string @string = GetString(name);
+				string value = GetString(name);
 				// A missing key or language yields the key itself as value, with ResourceNotFound
 				// set.
-				return new LocalizedString(name, @string ?? name, @string == null);
+				return new LocalizedString(name, value ?? name, value == null);
 			}
 		}
 
@@ -49,7 +49,7 @@ namespace AltaBex.Localization
         {
             get
             {
-                var localizedString = (LocalizedString)this[name];
+                var localizedString = this[name];
                 if (localizedString.ResourceNotFound)
                 {
                     // The fallback is returned as found, so callers cannot tell it came from the
@@ -65,7 +65,7 @@ namespace AltaBex.Localization
         {
             get
             {
-                var localizedString = (LocalizedString)this[name];
+                var localizedString = this[name];
                 if (localizedString.ResourceNotFound)
                 {
                     return localizedString;
@@ -87,46 +87,23 @@ namespace AltaBex.Localization
 				{
 					yield break;
 				}
-				string nameFile = Path.Combine(new string[2]
+				string nameFile = Path.Combine(pathLangs, $"Localization.{lang}.json");
+				using (FileStream input = new FileStream(nameFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+				using (StreamReader sReader = new StreamReader(input))
+				using (JsonTextReader reader = new JsonTextReader(sReader))
 				{
-					pathLangs,
-					$"Localization.{lang}.json"
-				});
-				FileStream input = new FileStream(nameFile, FileMode.Open, FileAccess.Read, FileShare.Read);
-				try
-				{
-					StreamReader sReader = new StreamReader(input);
-					try
+					while (reader.Read())
 					{
-						JsonTextReader reader = new JsonTextReader(sReader);
-						try
+						if (reader.TokenType == JsonToken.PropertyName)
 						{
-							while (reader.Read())
-							{
-								if (reader.TokenType == JsonToken.PropertyName)
-								{
-									string key = reader.Value.ToString();
-									// Steps from the property name to its value; a non-string
-									// value makes Deserialize<string> throw.
-									reader.Read();
-									string value = _serializer.Deserialize<string>(reader);
-									yield return new LocalizedString(key, value);
-								}
-							}
-						}
-						finally
-						{
-							((IDisposable)reader)?.Dispose();
+							string key = reader.Value.ToString();
+							// Steps from the property name to its value; a non-string
+							// value makes Deserialize<string> throw.
+							reader.Read();
+							string value = _serializer.Deserialize<string>(reader);
+							yield return new LocalizedString(key, value);
 						}
 					}
-					finally
-					{
-						((IDisposable)sReader)?.Dispose();
-					}
-				}
-				finally
-				{
-					((IDisposable)input)?.Dispose();
 				}
 			}
 		}
@@ -138,15 +115,11 @@ namespace AltaBex.Localization
 				return null;
 			}
 			// Example: lang "uk-UA" gives Localization.uk-UA.json.
-			string text2 = $"Localization.{lang}.json";
-			string text3 = Path.Combine(new string[2]
+			string fileName = $"Localization.{lang}.json";
+			string filePath = Path.Combine(pathLangs, fileName);
+			if (File.Exists(Path.GetFullPath(filePath)))
 			{
-				pathLangs,
-				text2
-			});
-			if (File.Exists(Path.GetFullPath(text3)))
-			{
-				return GetValueFromJSON(key, Path.GetFullPath(text3));
+				return GetValueFromJSON(key, Path.GetFullPath(filePath));
 			}
 			return null;
 		}
@@ -157,40 +130,21 @@ namespace AltaBex.Localization
 			{
 				return null;
 			}
-			FileStream input = new FileStream(fname, FileMode.Open, FileAccess.Read, FileShare.Read);
-			try
+			using (FileStream input = new FileStream(fname, FileMode.Open, FileAccess.Read, FileShare.Read))
+			using (StreamReader sReader = new StreamReader(input))
+			using (JsonTextReader reader = new JsonTextReader(sReader))
 			{
-				StreamReader sReader = new StreamReader(input);
-				try
+				while (reader.Read())
 				{
-					JsonTextReader reader = new JsonTextReader(sReader);
-					try
+					// Returns the first match at any depth, so a key in a nested object
+					// can also match.
+					if (reader.TokenType == JsonToken.PropertyName && reader.Value.ToString() == propertyName)
 					{
-						while (reader.Read())
-						{
-							// Returns the first match at any depth, so a key in a nested object
-							// can also match.
-							if (reader.TokenType == JsonToken.PropertyName && reader.Value.ToString() == propertyName)
-							{
-								reader.Read();
-								return _serializer.Deserialize<string>(reader);
-							}
-						}
-						return null;
-					}
-					finally
-					{
-						((IDisposable)reader)?.Dispose();
+						reader.Read();
+						return _serializer.Deserialize<string>(reader);
 					}
 				}
-				finally
-				{
-					((IDisposable)sReader)?.Dispose();
-				}
-			}
-			finally
-			{
-				((IDisposable)input)?.Dispose();
+				return null;
 			}
 		}
 
@@ -200,15 +154,15 @@ namespace AltaBex.Localization
 			try
 			{
 				string[] fileSystemEntries = Directory.GetFileSystemEntries(pathLangs);
-				foreach (string text in fileSystemEntries)
+				foreach (string path in fileSystemEntries)
 				{
 					// The dots are unescaped, so they match any character, and the pattern is
 					// tested against the full path.
 					Regex regex = new Regex("Localization.[a-zA-Z-]*.json");
-					if (regex.IsMatch(text))
+					if (regex.IsMatch(path))
 					{
 						// Example: Localization.en-US.json gives "en-US".
-						string item = Path.GetFileNameWithoutExtension(text).Replace("Localization.", string.Empty);
+						string item = Path.GetFileNameWithoutExtension(path).Replace("Localization.", string.Empty);
 						languages.Add(item);
 					}
 				}
@@ -228,10 +182,9 @@ namespace AltaBex.Localization
 		/// </summary>
 		public bool setLang(string _lang)
 		{
-			bool result = false;
 			if (string.IsNullOrWhiteSpace(_lang) || !getLanguages().Contains(_lang))
 			{
-				return result;
+				return false;
 			}
 			lang = _lang;
 			return true;
