@@ -89,7 +89,7 @@ namespace CommonClasses
             get => invoice_num.ToString();
             set 
             { 
-                if (uint.TryParse(value,out var txn)) invoice_num = txn; 
+                if (uint.TryParse(value,out var invoiceNum)) invoice_num = invoiceNum; 
             } 
         }
         [Description("Власник картки (застаріло)")]

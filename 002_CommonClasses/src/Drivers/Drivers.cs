@@ -55,35 +55,35 @@ namespace CommonClasses.Drivers
 
         private bool IsLinux()
         {
-            int pid = ((int)Environment.OSVersion.Platform);
-            return (pid == 4) || (pid == 6) || (pid == 128);
+            int platform = ((int)Environment.OSVersion.Platform);
+            return (platform == 4) || (platform == 6) || (platform == 128);
         }
 
         public string GetDriverName(DeviceType deviceType, DeviceModel _deviceModel)
         {
 
-            string pathDrivers = string.Empty;
+            string driverName = string.Empty;
 
             if (_deviceModel == DeviceModel.Ingenico_All)
             {
                 deviceModel = _deviceModel;
 
-                pathDrivers = @"ECRCommX.BPOS1Lib";
+                driverName = @"ECRCommX.BPOS1Lib";
             }
 
-            return pathDrivers;
+            return driverName;
         }
 
         public string GetDriverName(ProtocolType _protocolType)
         {
-            string pathDrivers = string.Empty;
+            string driverName = string.Empty;
 
             if (_protocolType == ProtocolType.IngenicoBPOS || _protocolType == ProtocolType.BPOS1_NO_CONFIRM)
             {
-                pathDrivers = @"ECRCommX.BPOS1Lib";
+                driverName = @"ECRCommX.BPOS1Lib";
             }
 
-            return pathDrivers;
+            return driverName;
         }
 
         /// <summary>
@@ -111,8 +111,7 @@ namespace CommonClasses.Drivers
 
                 try
                 {
-                    object createDriverObject = Activator.CreateInstance(driverType);
-                    return createDriverObject;
+                    return Activator.CreateInstance(driverType);
                 }
                 catch (Exception ex)
                 {
@@ -146,15 +145,11 @@ namespace CommonClasses.Drivers
                     }
             }
 
-            DeviceModel model = deviceModel;
-
-            var fullPath = string.Format(@"bank/{0}/terminal_model/{1}", bank, model);
-
-            // the package of that route, downloaded from the update service (as POSTerminals does)
+            // The package of route bank/<bank>/terminal_model/<model>, downloaded from the update service
             var route = new Routes { server = "api.update-host.example", service = "update-service" };
             if (route.CreateClient())
             {
-                path = RouteDrivers.GetInstallPackageOfProtocol(route, bank.ToString(), model.ToString()) ?? "";
+                path = RouteDrivers.GetInstallPackageOfProtocol(route, bank.ToString(), deviceModel.ToString()) ?? "";
             }
 
             return path;

@@ -154,7 +154,7 @@ namespace CommonClasses.Drivers.POSDevice
                                     driverStatus = Statuses.WrongDriver;
                                 }
 
-                                var device2 = new DeviceDataUSB()
+                                var usbDevice = new DeviceDataUSB()
                                 {
                                     VendorId = vendorId,
                                     VendorDescription = terminals.getVendorDescription(vendorId),
@@ -167,7 +167,7 @@ namespace CommonClasses.Drivers.POSDevice
                                     DeviceName = deviceName
                                 };
 
-                                result.Add(new USBDeviceCheckResult() { DriverStatus = driverStatus, Device = device2 });
+                                result.Add(new USBDeviceCheckResult() { DriverStatus = driverStatus, Device = usbDevice });
                             }
                         }
                     }
