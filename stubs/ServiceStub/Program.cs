@@ -145,8 +145,8 @@ IEnumerable<string> Channels(string component)
 IEnumerable<(string channel, string version, string dir)> Versions(string component, string channel = null)
 {
     return Channels(component).Where(ch => channel == null || ch == channel)
-        .SelectMany(ch => Directory.GetDirectories(Path.Combine(root, "components", component, ch)).Select(d => (ch, Path.GetFileName(d), d)))
-        .OrderBy(v => v.Item2, Comparer<string>.Create(CompareVersions));
+        .SelectMany(ch => Directory.GetDirectories(Path.Combine(root, "components", component, ch)).Select(d => (channel: ch, version: Path.GetFileName(d), dir: d)))
+        .OrderBy(v => v.version, Comparer<string>.Create(CompareVersions));
 }
 
 IEnumerable<(string channel, string version, string dir)> Newer(string component, string channel, string current)

@@ -17,7 +17,7 @@ using Xunit;
 namespace CommonClasses.Tests;
 
 /// <summary>
-/// Library jobs that need no host, grouped by area.
+/// Library behaviour that needs no host, grouped by area.
 /// </summary>
 public class LibraryTests
 {

@@ -36,7 +36,7 @@ public class LoggingTests
         return Read(path);
     }
 
-    // The program's own join: loading the config hands its client id to the logging sink.
+    // As the program does: loading the config hands its client id to the logging sink.
     private static void LoadConfig(string dir, string client)
     {
         File.WriteAllText(Path.Combine(dir, "config.json"), JsonConvert.SerializeObject(new { client }));
