@@ -83,7 +83,7 @@ namespace CommonClasses.Devices
             _connection?.Dispose();
         }
 
-        private object GetTransportObject
+        private object TransportObject
         {
             get
             {
@@ -108,7 +108,7 @@ namespace CommonClasses.Devices
             _connection?.ClearException();
             _exception = null;
 
-            var transportObject = GetTransportObject;
+            var transportObject = TransportObject;
             if (transportObject == null)
             {
                 _exception = new InvalidOperationException("Unknown transport type.");
@@ -152,7 +152,7 @@ namespace CommonClasses.Devices
             // seen after a successful read.
             _connection?.ClearException();
 
-            var transportObject = GetTransportObject;
+            var transportObject = TransportObject;
             if (transportObject == null)
             {
                 _exception = new InvalidOperationException("Unknown transport type.");

@@ -47,16 +47,16 @@ namespace MacIpResolver
 
                 Console.WriteLine($"Ініціалізація ARP таблиці...");
 
-                MACHelper mach = new MACHelper();
+                MACHelper macHelper = new MACHelper();
                 // The address table is refreshed for every terminal first, so each later lookup
                 // reads entries that are already filled.
-                mach.RefreshArpForDevices(itemsMac.Select(d => (d.Host, d.Mac)));
+                macHelper.RefreshArpForDevices(itemsMac.Select(d => (d.Host, d.Mac)));
 
                 Console.WriteLine($"Аналіз таблиці...");
 
                 foreach (var deviceMac in itemsMac)
                 {
-                    var newIp = mach.VerifyOrFindNewIp(deviceMac.Host, deviceMac.Mac);
+                    var newIp = macHelper.VerifyOrFindNewIp(deviceMac.Host, deviceMac.Mac);
 
                     // Null means the MAC was not found; a differing address means the terminal
                     // moved to a new IP.

@@ -26,7 +26,7 @@ namespace CommonClasses.Devices.Search
             _cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeOut));
             // The linked source fires when either the timeout source or the caller's source fires.
             // A null caller source falls back to CancellationToken.None, which never fires.
-            CancellationTokenSource cancellationToken = CancellationTokenSource.CreateLinkedTokenSource(_cts.Token, externalToken?.Token ?? CancellationToken.None);
+            CancellationTokenSource linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(_cts.Token, externalToken?.Token ?? CancellationToken.None);
 
             List<DeviceDataUSB> connectedDevices = new List<DeviceDataUSB>();
             // This snapshot is taken before the watcher starts. Devices already present are
@@ -53,7 +53,7 @@ namespace CommonClasses.Devices.Search
                     {
                         // This blocks the worker thread until cancellation. The outer Wait makes
                         // the whole call synchronous.
-                        cancellationToken.Token.WaitHandle.WaitOne();
+                        linkedTokenSource.Token.WaitHandle.WaitOne();
                     }
                     catch (OperationCanceledException)
                     {
@@ -74,7 +74,7 @@ namespace CommonClasses.Devices.Search
             }
             finally
             {
-                cancellationToken.Dispose();
+                linkedTokenSource.Dispose();
                 _cts.Dispose();
             }
 
@@ -91,7 +91,7 @@ namespace CommonClasses.Devices.Search
             List<DeviceDataUSB> connectedDevices = new List<DeviceDataUSB>();
             List<DeviceDataUSB> initialDevices = USBDevices.GetUSBDevices(); // Получаем начальный список устройств
 
-            CancellationTokenSource cancellationToken = _cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeOut));
+            CancellationTokenSource timeoutTokenSource = _cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeOut));
 
             try
             {
@@ -128,7 +128,7 @@ namespace CommonClasses.Devices.Search
             }
             finally
             {
-                cancellationToken?.Dispose();
+                timeoutTokenSource?.Dispose();
             }
 
             return connectedDevices;

@@ -98,15 +98,15 @@ namespace CommonClasses.Devices.Search
 
                         // HardwareID can come back as a single string or as an array. For an
                         // array, only the first and most specific ID is parsed.
-                        if (property is string str)
+                        if (property is string hardwareId)
                         {
-                            GetVidPidFromHardwareId(str, out vid, out pid);
+                            GetVidPidFromHardwareId(hardwareId, out vid, out pid);
                         }
-                        else if (property is string[] str2)
+                        else if (property is string[] hardwareIds)
                         {
-                            if (str2.Length > 0)
+                            if (hardwareIds.Length > 0)
                             {
-                                GetVidPidFromHardwareId(str2[0], out vid, out pid);
+                                GetVidPidFromHardwareId(hardwareIds[0], out vid, out pid);
                             }
                         }
 
@@ -115,7 +115,7 @@ namespace CommonClasses.Devices.Search
 
                             try
                             {
-                                DeviceDataUSB ddu = new DeviceDataUSB()
+                                DeviceDataUSB deviceData = new DeviceDataUSB()
                                 {
                                     VendorId = vid,
                                     DeviceId = pid,
@@ -123,11 +123,11 @@ namespace CommonClasses.Devices.Search
                                     DevicePortName = name,                                    
                                 };
 
-                                list.Add(ddu);
+                                list.Add(deviceData);
                             }
                             catch (Exception e)
                             {
-                                Serilog.Log.Fatal(e.Message ?? "");
+                                Serilog.Log.Fatal(e.Message);
                                 break;
                             }
                         }
@@ -137,7 +137,7 @@ namespace CommonClasses.Devices.Search
             }
             catch (Exception e)
             {
-                Serilog.Log.Fatal(e.Message ?? "");
+                Serilog.Log.Fatal(e.Message);
             }
 
             return list;
@@ -161,14 +161,14 @@ namespace CommonClasses.Devices.Search
                         var pnp = device["PNPDeviceID"];
                         if (pnp != null)
                         {
-                            DeviceDataUSB test = new DeviceDataUSB()
+                            DeviceDataUSB usbDevice = new DeviceDataUSB()
                             {
                                 DeviceName = device["Name"]?.ToString() ?? "Unknown",
                                 DeviceId = device["DeviceID"]?.ToString() ?? "Unknown",
                                 DeviceDescription = device["Description"]?.ToString() ?? "Unknown",
                             };
-                            test.Port = GetComPortFromName(test.DeviceName);
-                            list.Add(test);
+                            usbDevice.Port = GetComPortFromName(usbDevice.DeviceName);
+                            list.Add(usbDevice);
                         }
                     }
                 }

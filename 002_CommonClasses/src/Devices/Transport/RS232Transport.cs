@@ -85,7 +85,7 @@ namespace CommonClasses.Devices.Transport
 
         private SerialPort client;
 
-        public override object Object => (object)client;
+        public override object Object => client;
 
         public override Exception Exception => _exception;
         private Exception _exception;
@@ -466,7 +466,7 @@ namespace CommonClasses.Devices.Transport
         {
             try
             {
-                var result = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -475,8 +475,6 @@ namespace CommonClasses.Devices.Transport
 
                     return count;
                 }, cancellationToken);
-
-                return result;
             }
             catch (OperationCanceledException)
             {

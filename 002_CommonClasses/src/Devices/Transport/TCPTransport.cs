@@ -22,7 +22,7 @@ namespace CommonClasses.Devices.Transport
         private TcpClient client;
         private NetworkStream stream;
 
-        public override object Object => (object)client;
+        public override object Object => client;
 
         public override Exception Exception => _exception;
         private Exception _exception;

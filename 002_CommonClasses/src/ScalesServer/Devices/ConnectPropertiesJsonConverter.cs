@@ -40,8 +40,7 @@ namespace CommonClasses.ScalesServer.Devices
         }
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            var obj = JObject.FromObject(value, serializer);
-            obj.WriteTo(writer);
+            JObject.FromObject(value, serializer).WriteTo(writer);
         }
     }
 

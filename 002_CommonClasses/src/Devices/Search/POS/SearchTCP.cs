@@ -37,9 +37,9 @@ namespace CommonClasses.Devices.Search.POS
 
                     foreach (IPAddress ipAddress in ipList)
                     {
-                        if (!checkAddresses.Any(s => (s == $"{ipAddress.ToString()}:{port}")))
+                        if (!checkAddresses.Any(s => (s == $"{ipAddress}:{port}")))
                         {
-                            Serilog.Log.Debug(ipAddress.ToString() ?? "");
+                            Serilog.Log.Debug(ipAddress.ToString());
                             ipFilteredList.Add(ipAddress);
 
                             if (cancellationToken.IsCancellationRequested)

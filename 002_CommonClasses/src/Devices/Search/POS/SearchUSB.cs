@@ -50,7 +50,7 @@ namespace CommonClasses.Devices.Search.POS
                 // address is excluded.
                 string[] checkedAddresses = GetTerminalsTypeConnect(type);
 
-                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(string.Format("SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%(COM%'")))
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%(COM%'"))
                 using (var collection = searcher.Get())
                 foreach (ManagementObject queryObj in collection)
                 using (queryObj)
@@ -65,15 +65,15 @@ namespace CommonClasses.Devices.Search.POS
                         string vid = string.Empty;
                         string pid = string.Empty;
 
-                        if (property is string str)
+                        if (property is string hardwareId)
                         {
-                            Terminals.GetVidPidFromHardwareId(str, out vid, out pid);
+                            Terminals.GetVidPidFromHardwareId(hardwareId, out vid, out pid);
                         }
-                        else if (property is string[] str2)
+                        else if (property is string[] hardwareIds)
                         {
-                            if (str2.Length > 0)
+                            if (hardwareIds.Length > 0)
                             {
-                                Terminals.GetVidPidFromHardwareId(str2[0], out vid, out pid);
+                                Terminals.GetVidPidFromHardwareId(hardwareIds[0], out vid, out pid);
                             }
                         }
 
@@ -85,7 +85,7 @@ namespace CommonClasses.Devices.Search.POS
 
                             try
                             {
-                                DeviceDataUSB ddu = new DeviceDataUSB()
+                                DeviceDataUSB deviceData = new DeviceDataUSB()
                                 {
                                     VendorId = vid,
                                     VendorDescription = terminals.getVendorDescription(vid),
@@ -102,10 +102,10 @@ namespace CommonClasses.Devices.Search.POS
                                 if (!string.IsNullOrWhiteSpace(titleTerminal) && name.Contains(titleTerminal))
                                 {
                                     connectProperties.Port = uint.Parse(port.ToUpper().Replace("COM", ""));
-                                    ddu.DriverInstalled = true;
+                                    deviceData.DriverInstalled = true;
                                 }
 
-                                retValue.Add(ddu);
+                                retValue.Add(deviceData);
                                 // The search stops at the first matching terminal, so at most one
                                 // device is returned.
                                 break;
@@ -114,7 +114,7 @@ namespace CommonClasses.Devices.Search.POS
                             {
                                 // A parse or lookup failure for the matching device is logged and
                                 // still ends the search.
-                                Serilog.Log.Fatal(e.Message ?? "");
+                                Serilog.Log.Fatal(e.Message);
                                 break;
                             }
                         }
@@ -124,7 +124,7 @@ namespace CommonClasses.Devices.Search.POS
             }
             catch (Exception e)
             {
-                Serilog.Log.Fatal(e.Message ?? "");
+                Serilog.Log.Fatal(e.Message);
             }
 
             return retValue;
@@ -137,9 +137,7 @@ namespace CommonClasses.Devices.Search.POS
         /// <returns>Возвращает пустой массив, если не найдено</returns>
         private static string[] GetTerminalsTypeConnect(ConnectType connectType)
         {
-            List<string> retValue = new List<string>(CommonClasses.SearchingTerminals.ServerContext.GetTerminalsTypeConnect(connectType));
-
-            return retValue.ToArray();
+            return CommonClasses.SearchingTerminals.ServerContext.GetTerminalsTypeConnect(connectType);
         }
 
         /// <summary>
