@@ -167,8 +167,8 @@ namespace CommonClasses
         {
             get
             {
-                var vArg = LastVersionInfo;
-                return !(vArg == null || !vArg.critical_update) && vArg.critical_update;
+                var lastVersionInfo = LastVersionInfo;
+                return lastVersionInfo != null && lastVersionInfo.critical_update;
             }
         }
         public string CurrentVersion
@@ -192,11 +192,11 @@ namespace CommonClasses
         public uint WaitUpdateDay
         {
             get { return _waitUpdateDay; }
-            set { if (!_waitUpdateDay.Equals(value)) { _waitUpdateDay = value; if(_isAvaiableUpdate) { int date = UpdateNow ? 0 : UpdateDay; OnChangeUpdateDay?.Invoke(this, new ChangeUpdateDayEventArgs(date)); } } }
+            set { if (!_waitUpdateDay.Equals(value)) { _waitUpdateDay = value; if(_isAvaiableUpdate) { int updateDay = UpdateNow ? 0 : UpdateDay; OnChangeUpdateDay?.Invoke(this, new ChangeUpdateDayEventArgs(updateDay)); } } }
         }
         public bool SendMessageUpdateDay
         {
-            set { if (!_sendMessageUpdateDay.Equals(value)) { _sendMessageUpdateDay = value; if (_sendMessageUpdateDay && _isAvaiableUpdate) { int date = UpdateNow ? 0 : UpdateDay; OnChangeUpdateDay?.Invoke(this, new ChangeUpdateDayEventArgs(date)); } } }
+            set { if (!_sendMessageUpdateDay.Equals(value)) { _sendMessageUpdateDay = value; if (_sendMessageUpdateDay && _isAvaiableUpdate) { int updateDay = UpdateNow ? 0 : UpdateDay; OnChangeUpdateDay?.Invoke(this, new ChangeUpdateDayEventArgs(updateDay)); } } }
         }
         public event EventHandler<ChangeUpdateDayEventArgs> OnChangeUpdateDay;
         [SysExtension.JsonIgnore]
@@ -212,7 +212,7 @@ namespace CommonClasses
             {
                 TimeSpan ts = DateTime.Now - GetLastTimeUpdateVersion();
                 _updateDay = (int)WaitUpdateDay - ts.Days;
-                _updateNow = isCriticalLastVersion || ((_updateDay > 0) ? false : true);
+                _updateNow = isCriticalLastVersion || _updateDay <= 0;
                 return _updateNow;
             }
         }
@@ -1107,10 +1107,10 @@ namespace CommonClasses
 
                         if (changedFileInCurrentDirectory.Length > 0)
                         {
-                            FileData[] copressedFilesForClear = CompareFiles(Path.Combine(PathUpdate, actualVersion), changedFileInCurrentDirectory);
-                            if (copressedFilesForClear.Length > 0)
+                            FileData[] comparedFilesForClear = CompareFiles(Path.Combine(PathUpdate, actualVersion), changedFileInCurrentDirectory);
+                            if (comparedFilesForClear.Length > 0)
                             {
-                                var sources = (from FileData in copressedFilesForClear select FileData.file).ToArray();
+                                var sources = (from item in comparedFilesForClear select item.file).ToArray();
                                 // load files, that contained in current version and will be replaced in next version
                                 isLoadingErrors = !DownloadFilesChanged(sources, Path.Combine(PathUpdate, actualVersion));
                             }
@@ -1176,12 +1176,12 @@ namespace CommonClasses
 
                 try
                 {
-                    string usefulFilename = Path.Combine(PathUpdate, filenameUpdateVer);
-                    if (File.Exists(usefulFilename))
+                    string pathUpdateVer = Path.Combine(PathUpdate, filenameUpdateVer);
+                    if (File.Exists(pathUpdateVer))
                     {
-                        using (StreamReader sw = new StreamReader(usefulFilename))
+                        using (StreamReader reader = new StreamReader(pathUpdateVer))
                         {
-                            string loadedLastVersion = sw.ReadToEnd();
+                            string loadedLastVersion = reader.ReadToEnd();
                             if (!string.IsNullOrWhiteSpace(loadedLastVersion))
                             {
                                 lastLoadedVersion = loadedLastVersion;
@@ -1299,10 +1299,10 @@ namespace CommonClasses
                         arguments += $" -si {waitMsExit}";
 
                         // '-fs True' (recommend) forces terminate the process by path application, default False
-                        bool fileStatInVersion = true;
-                        if (fileStatInVersion)
+                        bool forceTerminate = true;
+                        if (forceTerminate)
                         {
-                            arguments += $" -fs {fileStatInVersion}";
+                            arguments += $" -fs {forceTerminate}";
                         }
 
                         var proc = new Process
@@ -1341,7 +1341,7 @@ namespace CommonClasses
                     {
                             "@echo off",
                             $"Timeout /T {waitMsExit} /Nobreak",
-                            $"cls",
+                            "cls",
                             $"xcopy {sourcePath}\\*.* /S /H /Y \"{path}\\\"",
                             restartApplication ? $"start \"\" \"{Path.Combine(path, "SelriVia.exe")}\"" : "",
                             $"del \"{batUpdatePath}\"",

@@ -62,7 +62,7 @@ public class ServerConfig
                     _server = value;
                     lock (_lockIsLocalServer)
                     {
-                        _isLocalServer = string.IsNullOrWhiteSpace(value) || value.Equals("localhost") || value.Equals("127.0.0.1") || (IPAddress.TryParse(value, out IPAddress ips) && LoadLocalAddresses().Contains(ips));
+                        _isLocalServer = string.IsNullOrWhiteSpace(value) || value.Equals("localhost") || value.Equals("127.0.0.1") || (IPAddress.TryParse(value, out IPAddress ip) && LoadLocalAddresses().Contains(ip));
                         if (!_isLocalServer)
                         {
                             Serilog.Log.Fatal("Remote server IP-address: " + value);

@@ -97,17 +97,17 @@ namespace CommonClasses.Analitics
         /// Overflow: at 1000 queued items the oldest is dropped to make room, so the queue stays
         /// near the limit for both Emits.
         /// </summary>
-        private void AddMessage(Object analiticsDTO)
+        private void AddMessage(Object objectDTO)
         {
             if (_queue.Count >= _maxMessages) // Переполнение
             {
-                _queue.TryDequeue(out var ob);
+                _queue.TryDequeue(out _);
                 TryLimiterRelease();
             }
 
             try
             {
-                _queue.Enqueue(analiticsDTO);
+                _queue.Enqueue(objectDTO);
                 _queueLimiter.Release();
             }
             catch (Exception) { }
@@ -278,19 +278,19 @@ namespace CommonClasses.Analitics
             AddMessage(analiticsDTO);
         }
 
-        async Task SendLogs(string _serviceUrl, string _token, CancellationToken cancellationToken)
+        async Task SendLogs(string serviceUrl, string token, CancellationToken cancellationToken)
         {
-            if (string.IsNullOrWhiteSpace(_serviceUrl)) 
+            if (string.IsNullOrWhiteSpace(serviceUrl)) 
                 return;
 
             // Headers are set both on the client defaults and on each request, so each request
             // carries these values twice.
-            string _service = "paylink";
-            HttpClient _httpClient = new HttpClient();
+            string service = "paylink";
+            HttpClient httpClient = new HttpClient();
 
-            _httpClient.DefaultRequestHeaders.Add("Accept", "application/json");
-            _httpClient.DefaultRequestHeaders.Add("X-Access-Token", _token);
-            _httpClient.DefaultRequestHeaders.Add("X-Service", _service);
+            httpClient.DefaultRequestHeaders.Add("Accept", "application/json");
+            httpClient.DefaultRequestHeaders.Add("X-Access-Token", token);
+            httpClient.DefaultRequestHeaders.Add("X-Service", service);
             try
             {
                 while (!cancellationToken.IsCancellationRequested)
@@ -317,7 +317,7 @@ namespace CommonClasses.Analitics
                                     case LoggingAnaliticsDTO analiticsDTO:
                                         request = new HttpRequestMessage(
                                             HttpMethod.Post,
-                                            _serviceUrl + "/api/v1/logging/analytics");
+                                            serviceUrl + "/api/v1/logging/analytics");
                                         if (analiticsDTO.client_id == null)
                                             analiticsDTO.client_id = _clientId;
                                         break;
@@ -325,7 +325,7 @@ namespace CommonClasses.Analitics
                                     case LoggingErrorDTO errorDTO:
                                         request = new HttpRequestMessage(
                                             HttpMethod.Post,
-                                            _serviceUrl + "/api/v1/logging/errors");
+                                            serviceUrl + "/api/v1/logging/errors");
                                         request.Headers.Add("X-Log-Level", errorDTO.log_level.ToString().ToLower());
                                         if (errorDTO.client_id == null)
                                             errorDTO.client_id = _clientId;
@@ -339,8 +339,8 @@ namespace CommonClasses.Analitics
                                 if (request != null)
                                 {
                                     request.Headers.Add("Accept", "application/json");
-                                    request.Headers.Add("X-Access-Token", _token);
-                                    request.Headers.Add("X-Service", _service);
+                                    request.Headers.Add("X-Access-Token", token);
+                                    request.Headers.Add("X-Service", service);
 
                                     try
                                     {
@@ -348,7 +348,7 @@ namespace CommonClasses.Analitics
                                         var content = new StringContent(json, Encoding.UTF8, "application/json");
 
                                         request.Content = content;
-                                        response = await _httpClient.SendAsync(request);
+                                        response = await httpClient.SendAsync(request);
                                         success = response.IsSuccessStatusCode;
                                         // A non-success status still counts as sent, so rejected
                                         // events are dropped and not retried.

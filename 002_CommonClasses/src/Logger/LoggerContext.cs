@@ -47,7 +47,7 @@ namespace CommonClasses.Logger
             string logFilePath = Path.Combine(RootPathToLogs, DefaultLogFileName + "_.log");
             System.Console.WriteLine("static LoggerContext > " + logFilePath);
             Log.Logger = Logs.loggerConfiguration(logsFile: logFilePath, daysFileCountLimit: 31, SentryPointLog: SentryPointLog).CreateLogger();
-            _loggers.GetOrAdd(name, (path) => Log.Logger);
+            _loggers.GetOrAdd(name, (key) => Log.Logger);
 
         }
 
@@ -64,7 +64,7 @@ namespace CommonClasses.Logger
             System.Console.WriteLine("public LoggerContext > " + logFilePath);
             // GetOrAdd keeps the first logger created for a name; a later instance with another
             // PathToLogs still writes to the first file.
-            _logger = _loggers.GetOrAdd(name, (path) => Logs.loggerConfiguration(logsFile: logFilePath, daysFileCountLimit: 31, SentryPointLog: SentryPointLog).CreateLogger());
+            _logger = _loggers.GetOrAdd(name, (key) => Logs.loggerConfiguration(logsFile: logFilePath, daysFileCountLimit: 31, SentryPointLog: SentryPointLog).CreateLogger());
         }
 
         /// <summary>
