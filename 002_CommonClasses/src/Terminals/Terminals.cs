@@ -26,7 +26,7 @@ namespace CommonClasses.TerminalModels
             }
         }
 
-        #endregion] GetDescription[
+        #endregion GetDescription
 
         #region PaymentMode
 
@@ -40,7 +40,7 @@ namespace CommonClasses.TerminalModels
             return attr != null && attr.PaymentModes.Contains(paymentMode);
         }
 
-        #endregion] PaymentMode [
+        #endregion PaymentMode
 
         #region GetBankDevices
 
@@ -135,7 +135,7 @@ namespace CommonClasses.TerminalModels
             return list_devices;
         }
 
-        #endregion] GetBankDevices [
+        #endregion GetBankDevices
 
         #region DeviceList
 
@@ -167,7 +167,7 @@ namespace CommonClasses.TerminalModels
                 .ToArray();
         }
 
-        #endregion] DeviceList [
+        #endregion DeviceList
 
         public static ProtocolType GetProtocolType(DeviceModel deviceModel)
         {
