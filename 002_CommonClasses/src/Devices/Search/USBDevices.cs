@@ -127,7 +127,7 @@ namespace CommonClasses.Devices.Search
                             }
                             catch (Exception e)
                             {
-                                Serilog.Log.Fatal(e.Message);
+                                Serilog.Log.Fatal(e.Message ?? "");
                                 break;
                             }
                         }
@@ -137,7 +137,7 @@ namespace CommonClasses.Devices.Search
             }
             catch (Exception e)
             {
-                Serilog.Log.Fatal(e.Message);
+                Serilog.Log.Fatal(e.Message ?? "");
             }
 
             return list;

@@ -39,7 +39,7 @@ namespace CommonClasses.Devices.Search.POS
                     {
                         if (!checkAddresses.Any(s => (s == $"{ipAddress}:{port}")))
                         {
-                            Serilog.Log.Debug(ipAddress.ToString());
+                            Serilog.Log.Debug(ipAddress.ToString() ?? "");
                             ipFilteredList.Add(ipAddress);
 
                             if (cancellationToken.IsCancellationRequested)

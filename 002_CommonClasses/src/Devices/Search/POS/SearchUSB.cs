@@ -114,7 +114,7 @@ namespace CommonClasses.Devices.Search.POS
                             {
                                 // A parse or lookup failure for the matching device is logged and
                                 // still ends the search.
-                                Serilog.Log.Fatal(e.Message);
+                                Serilog.Log.Fatal(e.Message ?? "");
                                 break;
                             }
                         }
@@ -124,7 +124,7 @@ namespace CommonClasses.Devices.Search.POS
             }
             catch (Exception e)
             {
-                Serilog.Log.Fatal(e.Message);
+                Serilog.Log.Fatal(e.Message ?? "");
             }
 
             return retValue;
