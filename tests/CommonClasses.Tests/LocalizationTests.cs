@@ -7,7 +7,7 @@ using Loc = AltaBex.Localization.Localization;
 namespace CommonClasses.Tests;
 
 /// <summary>
-/// The client's Localization (compiled in from 001_AltaBex) over a languages folder written here.
+/// The client's Localization (compiled in from AltaBex) over a languages folder written here.
 /// </summary>
 public class LocalizationTests
 {

@@ -78,7 +78,7 @@ public class LoggingTests
         }
         var line = console.ToString().Split('\n').First(l => l.Contains("paid 10")).TrimEnd('\r');
 
-        // The two patterns of EventsViewModel.Add (001_AltaBex/src/ServerEvents/EventsViewModel.cs).
+        // The two patterns of EventsViewModel.Add (AltaBex/src/ServerEvents/EventsViewModel.cs).
         var match = Regex.Match(line, @"^(?<date>[\d-:\s]+)\s\|\s\[(?<type>\w+)\]\s\|\s(?<message>.+)$");
         Assert.True(match.Success, line);
         Assert.Equal(DateTime.Today, DateTime.Parse(match.Groups["date"].Value).Date);
