@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Linq;
 using Serilog;
 using WebSocketSharp;
-using SysExtension = System.Text.Json.Serialization;
+using System.Text.Json.Serialization;
 
 using CommonClasses.ClassesExtension;
 using CommonClasses.Routes;
@@ -58,28 +58,28 @@ namespace CommonClasses
         #endregion
 
         #region - Get, Set string params -
-        [SysExtension.JsonIgnore]
+        [JsonIgnore]
         public Routes.VersionInfo[] InfoUpdates
         {
             get { return _infoUpdates; }
             private set { _infoUpdates = value; OnInfoUpdatesChanged?.Invoke(this, new InfoUpdatesChangedEventArgs(_infoUpdates)); }
         }
         public event EventHandler<InfoUpdatesChangedEventArgs> OnInfoUpdatesChanged;
-        [SysExtension.JsonIgnore]
+        [JsonIgnore]
         public bool NeedUpdateLoad
         {
             get { return _needUpdateLoad; }
             private set { if (_needUpdateLoad != value) { _needUpdateLoad = value; if (_needUpdateLoad) { OnNeedUpdateLoad?.Invoke(this, new NeedUpdateLoadEventArgs(_needUpdateLoad)); } } }
         }
         public event EventHandler<NeedUpdateLoadEventArgs> OnNeedUpdateLoad;
-        [SysExtension.JsonIgnore]
+        [JsonIgnore]
         public bool UpdateLoadError
         {
             private set { if (_updateLoadError != value) { _updateLoadError = value; if (_updateLoadError) { OnUpdateLoadError?.Invoke(this, new UpdateLoadErrorEventArgs(_updateLoadError)); } } }
             get { return _updateLoadError; }
         }
         public event EventHandler<UpdateLoadErrorEventArgs> OnUpdateLoadError;
-        [SysExtension.JsonIgnore]
+        [JsonIgnore]
         public bool UpdateIsReady
         {
             private set { if (_updateIsReady != value) { _updateIsReady = value; if (_updateIsReady) { OnUpdateIsReady?.Invoke(this, new UpdateIsReadyEventArgs(_updateIsReady)); } } }
@@ -153,7 +153,7 @@ namespace CommonClasses
                 }
             }
         }
-        [SysExtension.JsonIgnore]
+        [JsonIgnore]
         public Routes.VersionInfo LastVersionInfo
         {
             get => GetActualVersion();
@@ -162,7 +162,7 @@ namespace CommonClasses
         {
             get => LastVersionInfo?.version;
         }
-        [SysExtension.JsonIgnore]
+        [JsonIgnore]
         public bool isCriticalLastVersion
         {
             get
@@ -199,13 +199,13 @@ namespace CommonClasses
             set { if (!_sendMessageUpdateDay.Equals(value)) { _sendMessageUpdateDay = value; if (_sendMessageUpdateDay && _isAvaiableUpdate) { int updateDay = UpdateNow ? 0 : UpdateDay; OnChangeUpdateDay?.Invoke(this, new ChangeUpdateDayEventArgs(updateDay)); } } }
         }
         public event EventHandler<ChangeUpdateDayEventArgs> OnChangeUpdateDay;
-        [SysExtension.JsonIgnore]
+        [JsonIgnore]
         public int UpdateDay
         {
             get => _updateDay >= 0 ? _updateDay : 0;
             private set { if (_updateDay != value) { _updateDay = value; } }
         }
-        [SysExtension.JsonIgnore]
+        [JsonIgnore]
         public bool UpdateNow
         {
             get
@@ -1167,7 +1167,7 @@ namespace CommonClasses
             return lastTimeUpdate;
         }
 
-        [SysExtension.JsonIgnore]
+        [JsonIgnore]
         public string LastLoadedVersion
         {
             get
@@ -1206,7 +1206,7 @@ namespace CommonClasses
                 return lastLoadedVersion;
             }
         }        
-        [SysExtension.JsonIgnore]
+        [JsonIgnore]
         public bool NewVersionLoadedToday
         {
             get { return (DateTime.Now - GetLastTimeUpdateVersion()).Days == 0; }
